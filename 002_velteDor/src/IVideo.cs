@@ -86,7 +86,7 @@ namespace velteDor
         /// implementing this can declare different defaults. textColor is nullable so a caller can
         /// pass no colour at all.
         /// </summary>
-        void OverlayText(int id, string text, VideoOverlayHelper.Alignment align = VideoOverlayHelper.Alignment.CENTER, VideoOverlayHelper.FontStyle style = VideoOverlayHelper.FontStyle.NONE, int fontSize = 24, Color? textColor = null, int posX = 0, int posY = 0, string font="Arial Black", bool textBorder = false);
+        void OverlayText(int id, string text, VideoOverlayHelper.Alignment align = VideoOverlayHelper.Alignment.AlignCentre, VideoOverlayHelper.FontStyle style = VideoOverlayHelper.FontStyle.FontStyleRegular, int fontSize = 24, Color? textColor = null, int posX = 0, int posY = 0, string font="Arial Black", bool textBorder = false);
         void HideText(int id);
         void ShowText(int id);
 

@@ -3138,7 +3138,7 @@ namespace velteDor
         /// <summary>
         /// Overlays go to the live capture only. With no capture object they do nothing.
         /// </summary>
-        public void OverlayText(int id, string text, raldaZo.VideoOverlayHelper.Alignment align = raldaZo.VideoOverlayHelper.Alignment.Left, raldaZo.VideoOverlayHelper.FontStyle style = raldaZo.VideoOverlayHelper.FontStyle.Plain, int fontSize = 24,
+        public void OverlayText(int id, string text, raldaZo.VideoOverlayHelper.Alignment align = raldaZo.VideoOverlayHelper.Alignment.AlignLeft, raldaZo.VideoOverlayHelper.FontStyle style = raldaZo.VideoOverlayHelper.FontStyle.FontStyleRegular, int fontSize = 24,
             Color? textColor = null, int posX = 0, int posY = 0, string font = "Arial Black", bool textBorder = false)
         {
             _capture?.OverlayText(id,text,align,style,fontSize,textColor,posX,posY,font,textBorder,false);

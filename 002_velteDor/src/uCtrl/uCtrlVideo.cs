@@ -2988,7 +2988,7 @@ namespace velteDor.uCtrl
         {
         }
         #region video overlay
-        public void OverlayText(int id, string text, raldaZo.VideoOverlayHelper.Alignment align = raldaZo.VideoOverlayHelper.Alignment.MiddleCenter, raldaZo.VideoOverlayHelper.FontStyle style = raldaZo.VideoOverlayHelper.FontStyle.Regular, int fontSize = 24, System.Drawing.Color? textColor = null, int posX = 0, int posY = 0, string font = "Arial Black", bool textBorder = false)
+        public void OverlayText(int id, string text, raldaZo.VideoOverlayHelper.Alignment align = raldaZo.VideoOverlayHelper.Alignment.AlignCentre, raldaZo.VideoOverlayHelper.FontStyle style = raldaZo.VideoOverlayHelper.FontStyle.FontStyleRegular, int fontSize = 24, System.Drawing.Color? textColor = null, int posX = 0, int posY = 0, string font = "Arial Black", bool textBorder = false)
         {
             // Overlays apply only to the live capture. The trailing false is passed through to the
             // capture layer unchanged.

@@ -1,0 +1,10 @@
+// TEMPORARY compile placeholder: to be replaced by the working form.
+using System.Windows.Forms;
+
+namespace velteDor
+{
+    public class FrmVideoSource : Form
+    {
+
+    }
+}
