@@ -633,9 +633,9 @@ namespace velteDor
                             // select the capture device
                             if (SetVideoFirst())
                             {
-                                // An empty compressor name means uncompressed capture. The user is
+                                // A compressor name of "None" means uncompressed capture. The user is
                                 // warned but the preview is still allowed.
-                                if (_capture.CompressorName == "")
+                                if (_capture.CompressorName == "None")
                                 {
                                     MessageBox.Show("You have no video compressor set!\nUncompressed video footage is extremley large.\nWindows with a FAT32 File System has a 4.0GB file size limit and this may be reached in under 20 minutes with no compression.\n\nPlease use the right mouse button on the capture screen to access the capture settings menu and choose an appropriate video codec.\n");
                                 }
@@ -1975,6 +1975,7 @@ namespace velteDor
             // _saveTimer
             // 
             this._saveTimer.Interval = 1000;
+            this._saveTimer.Tick += new System.EventHandler(this.saveTimer_Tick);
             // 
             // _saveToActiveHeaderToolStripMenuItem
             // 
@@ -2001,6 +2002,7 @@ namespace velteDor
             this._tabVidContext.Size = new System.Drawing.Size(487, 372);
             this._tabVidContext.TabIndex = 4;
             this._tabVidContext.SelectedIndexChanged += new System.EventHandler(this.tabVidContext_SelectedIndexChanged);
+            this._tabVidContext.Deselected += new System.Windows.Forms.TabControlEventHandler(this.tabVidContext_Deselected);
             // 
             // _tabVideo
             // 
@@ -2236,12 +2238,14 @@ namespace velteDor
             this._saveToActiveHeaderToolStripMenuItem1.Name = "_saveToActiveHeaderToolStripMenuItem1";
             this._saveToActiveHeaderToolStripMenuItem1.Size = new System.Drawing.Size(189, 22);
             this._saveToActiveHeaderToolStripMenuItem1.Text = "Save to Active Header";
+            this._saveToActiveHeaderToolStripMenuItem1.Click += new System.EventHandler(this.saveToActiveHeaderToolStripMenuItem1_Click_1);
             // 
             // _saveToPlaceholderToolStripMenuItem1
             // 
             this._saveToPlaceholderToolStripMenuItem1.Name = "_saveToPlaceholderToolStripMenuItem1";
             this._saveToPlaceholderToolStripMenuItem1.Size = new System.Drawing.Size(189, 22);
             this._saveToPlaceholderToolStripMenuItem1.Text = "Save to Placeholder";
+            this._saveToPlaceholderToolStripMenuItem1.Click += new System.EventHandler(this.saveToPlaceholderToolStripMenuItem1_Click_1);
             // 
             // cbVideoPlay
             // 

@@ -1533,9 +1533,9 @@ namespace velteDor.uCtrl
                 {
                     if (SetVideoFirst())
                     {
-                        // An empty compressor name means frames are recorded uncompressed. The
+                        // A compressor name of "None" means frames are recorded uncompressed. The
                         // user is warned but not stopped.
-                        if (_capture.CompressorName == "")
+                        if (_capture.CompressorName == "None")
                         {
                             MessageBox.Show("You have no video compressor set!\nUncompressed video footage is extremley large.\nWindows with a FAT32 File System has a 4.0GB file size limit and this may be reached in under 20 minutes with no compression.\n\nPlease use the right mouse button on the capture screen to access the capture settings menu and choose an appropriate video codec.\n");
                         }
@@ -2062,9 +2062,8 @@ namespace velteDor.uCtrl
                 // own updates never trigger a seek. A drag or click from 5,000 to 20,000 does.
                 if (Math.Abs(_ctbVid.Value - _nTrackPrevious) > 4000 && !_trackLock)
                 {
-                    // Integer division, so the seek target is in whole seconds. For example,
-                    // 12,750 ms seeks to 12 s.
-                    _video.SetPosition(_ctbVid.Value / 1000);
+                    // The bar counts milliseconds, so 12,750 ms seeks to 12.75 s.
+                    _video.SetPosition(_ctbVid.Value / 1000d);
                     decimal frame = _nudFrame.Value = Convert.ToDecimal(_video.CurrentPublishedFrame);
                     if (frame < _nudFrame.Maximum) _nudFrame.Value = frame;
                 }
