@@ -391,7 +391,7 @@ public class DsPlayer : IDisposable
 		DsError.ThrowExceptionForHR(_videoWindow.put_Owner(_pOwnerHandle));
 		DsError.ThrowExceptionForHR(_videoWindow.put_WindowStyle(WindowStyle.Child | WindowStyle.ClipChildren));
 		// Sized to the panel's client area so the video fills the preview.
-		_videoWindow.SetWindowPosition(_pnlPreview.Top, _pnlPreview.Left, _pnlPreview.ClientSize.Width, _pnlPreview.ClientSize.Height);
+		_videoWindow.SetWindowPosition(_pnlPreview.Left, _pnlPreview.Top, _pnlPreview.ClientSize.Width, _pnlPreview.ClientSize.Height);
 		DsError.ThrowExceptionForHR(_videoWindow.put_Visible(OABool.True));
 	}
 
