@@ -38,7 +38,9 @@ namespace LibVLCSharp.WinForms
 
 		private void SetWindow(IntPtr handle)
 		{
-			if (_mediaPlayer == null)
+			// A player disposed before this control (VLCPlayer.Dispose does so) has no native
+			// reference left and must not be touched when the handle goes.
+			if (_mediaPlayer == null || _mediaPlayer.NativeReference == IntPtr.Zero)
 				return;
 			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
 				_mediaPlayer.Hwnd = handle;

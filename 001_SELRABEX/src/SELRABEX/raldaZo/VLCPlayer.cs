@@ -15,10 +15,10 @@ namespace SELRABEX.raldaZo
     public class VLCPlayer : IVmr9Player
     {
         /// <summary>
-        /// One LibVLC instance is static and shared by every VLCPlayer; only the first constructor
-        /// creates it.
+        /// Each VLCPlayer has its own LibVLC instance, since LibVLC reports a snapshot to every
+        /// player of an instance and each player would raise CaptureComplete for it.
         /// </summary>
-        private static LibVLC _libVLC;
+        private LibVLC _libVLC;
         private MediaPlayer _mediaPlayer;
         private VideoView _videoView;
         private Panel _overlayPanel;
@@ -161,11 +161,11 @@ namespace SELRABEX.raldaZo
 
         public void PlayFile(string sFile, bool forceAutoConnect = false)
         {
-            // The flag is set before the background task starts, so controls and properties called
-            // right after this return see the load as in progress rather than acting on the
-            // previous media.
+            // The flag is set and the load runs up to its parse before this returns, so controls and
+            // properties called right after this return see the load as in progress (or the new
+            // media) rather than acting on the previous media.
             _isMediaLoading = true;
-            Task.Run(() => LoadAndPlayMedia(sFile));
+            _ = LoadAndPlayMedia(sFile);
         }
 
         private async Task LoadAndPlayMedia(string sFile)
@@ -187,15 +187,18 @@ namespace SELRABEX.raldaZo
 
                 var media = new Media(_libVLC, new FileInfo(sFile).FullName);
                 _mediaPlayer.Media = media;
-                await Task.Run(() => media.Parse(MediaParseOptions.ParseNetwork));
+                // The rest runs on a pool thread, not inside LibVLC's parse event, so it may wait.
+                await Task.Run(() => media.Parse(MediaParseOptions.ParseNetwork).Wait()).ConfigureAwait(false);
 
                 if (media.IsParsed)
                 {
                     OnReady();
                     _mediaPlayer.Play();
-                    // Play followed at once by Pause loads the file and shows a paused first frame
-                    // instead of starting playback; network streams skip the Pause and keep
-                    // playing.
+                    // Play followed by Pause once the video output is up loads the file and shows
+                    // a paused first frame instead of starting playback (a Pause before that finds
+                    // the player still opening and does nothing); network streams skip the Pause
+                    // and keep playing.
+                    SpinWait.SpinUntil(() => _mediaPlayer.VoutCount > 0 || _mediaPlayer.State > VLCState.Paused, 5000);
                     _mediaPlayer.Pause();
                 }
                 else
@@ -256,19 +259,21 @@ namespace SELRABEX.raldaZo
                 lock (_mediaPlayerLock)
                 {
                     // Start recording the stream using the separate recording MediaPlayer
-                    string sout = $":sout=#duplicate{{dst=std{{access=file,mux=ts,dst='{sFile}'}}}}";
+                    // LibVLC gets the full path, as in PlayFile, since it does not read '\' as a
+                    // folder separator on every system.
+                    string sout = $":sout=#duplicate{{dst=std{{access=file,mux=ts,dst='{new FileInfo(sFile).FullName}'}}}}";
                     if (bufferMS > 0)
                     {
-                        // The caching option is appended straight after the sout text without a
-                        // separator. A bufferMS of zero or less adds no caching option at all.
-                        sout += string.Format(":sout-ts-caching={0}", bufferMS); // Set the desired caching value
+                        // The caching option goes in as a second media option, split off below; a
+                        // bufferMS of zero or less adds no caching option at all.
+                        sout += string.Format("\n:sout-ts-caching={0}", bufferMS); // Set the desired caching value
                     }
 
                     var url = _mediaPlayer.Media.Mrl;
                     // Recording opens the same MRL again on a separate LibVLC instance, so the
                     // file written is a second session of the source rather than a copy of the
                     // frames shown in the panel.
-                    var recordingMedia = new Media(_recordingLibVLC, url, FromType.FromLocation, sout);
+                    var recordingMedia = new Media(_recordingLibVLC, url, FromType.FromLocation, sout.Split('\n'));
                     _recordingMediaPlayer.Media = recordingMedia;
 
                     _recordingMediaPlayer.Play();
@@ -410,9 +415,10 @@ namespace SELRABEX.raldaZo
                 {
                     if (_mediaPlayer?.Media != null)
                     {
-                        // This property blocks the caller for up to 5 seconds while parsing, with
-                        // the lock held, so other lock users wait as well.
-                        _mediaPlayer.Media.Parse(MediaParseOptions.ParseNetwork).Wait(TimeSpan.FromSeconds(5)); // Wait for parsing to complete with a timeout
+                        // This property blocks the caller for up to 5 seconds while the load parses,
+                        // with the lock held, so other lock users wait as well. A second Parse here
+                        // would make the load's own Parse fail and take the player offline.
+                        SpinWait.SpinUntil(() => _mediaPlayer.Media.IsParsed, TimeSpan.FromSeconds(5)); // Wait for parsing to complete with a timeout
                         return TimeSpan.FromMilliseconds(_mediaPlayer.Media.Duration);
                     }
                     return TimeSpan.Zero;
@@ -720,7 +726,7 @@ namespace SELRABEX.raldaZo
         public void DisplayRenderProperties() { }
 
         /// <summary>
-        /// Only the playback player and view are disposed; the shared LibVLC and the recording
+        /// Only the playback player and view are disposed; the LibVLC instance and the recording
         /// engine stay alive.
         /// </summary>
         public void Dispose()
@@ -751,7 +757,7 @@ namespace SELRABEX.raldaZo
         public void SeekEx(double seconds)
         {
             if (_isMediaLoading) return;
-            ExecuteMediaPlayerAction(() => _mediaPlayer.Time = (long)(seconds * 1000));
+            ExecuteMediaPlayerAction(() => _mediaPlayer.Time += (long)(seconds * 1000));
         }
 
         public void SeekEx2(int frames)
