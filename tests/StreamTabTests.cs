@@ -171,7 +171,10 @@ namespace Tests
             {
                 h.Tab(2);
                 Open(h, server.Url);
-                Record(h);
+                // A live take waiting to be saved keeps its buttons while a stream is recorded.
+                GroupBox liveTake = h.Field<GroupBox>("_gbCurrentRecording");
+                liveTake.Enabled = true;
+                Record(h, () => Assert.True(liveTake.Enabled));
                 h.Click("cbStreamDiscard");
                 AssertTakeCleared(h);
 

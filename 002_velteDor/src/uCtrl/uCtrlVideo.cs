@@ -2699,7 +2699,7 @@ namespace velteDor.uCtrl
                     ((VLCPlayer)_stream).RecordStreamStart(_sTempPath + @"\\temp.mp4", 250);
                     _bNewStreamCapture = true;
                     CapCapable?.Invoke(false);
-                    _gbCurrentRecording.Enabled = false;
+                    _gbStreamRecording.Enabled = false;
                     _buttonRecordStream.Text = "Stop";
                     Active = true;
                     CapCapable?.Invoke(true);
