@@ -90,9 +90,20 @@ namespace Tests
             return new DialogAnswerer(f => result);
         }
 
+        /// <summary>The tests' scratch folder; what an earlier run left there is removed first.</summary>
+        private static readonly string Root = ClearedRoot();
+
+        private static string ClearedRoot()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "velteDorTests");
+            if (Directory.Exists(root))
+                Directory.Delete(root, true);
+            return root;
+        }
+
         public static string TempDir(string name)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "velteDorTests", name + "_" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            string dir = Path.Combine(Root, name + "_" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(dir);
             return dir;
         }
