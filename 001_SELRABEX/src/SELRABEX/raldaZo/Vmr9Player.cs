@@ -135,9 +135,12 @@ namespace SELRABEX.raldaZo
             _tmrEvents.Tick += new EventHandler(tmrEvents_Tick);
         }
 
+        /// <summary>
+        /// The finalizer releases the graph only; the timer belongs to the UI thread.
+        /// </summary>
         ~Vmr9Player()
         {
-            ReleaseFile();
+            ReleaseGraph();
         }
 
         public void Dispose()
@@ -153,6 +156,11 @@ namespace SELRABEX.raldaZo
         public void ReleaseFile()
         {
             _tmrEvents.Enabled = false;
+            ReleaseGraph();
+        }
+
+        private void ReleaseGraph()
+        {
             if (_mediaCtrl != null)
             {
                 _mediaCtrl.Stop();
