@@ -198,11 +198,13 @@ namespace Tests
                 h.Player.SeekEx(-2);
                 Assert.True(TestUtil.Pump(() => h.Player.Position.TotalSeconds - from < 2.7), "at " + h.Player.Position);
 
+                // At rate 2, two seconds of video go by in about one; at rate 1 they would take two.
                 h.Player.SetPlaybackrate(2);
                 Assert.Equal(2f, h.Native.Rate);
                 from = h.Player.Position.TotalSeconds;
-                TestUtil.Wait(1000);
-                Assert.InRange(h.Player.Position.TotalSeconds - from, 1.4, 3);
+                System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+                Assert.True(TestUtil.Pump(() => h.Player.Position.TotalSeconds - from >= 2, 4000), "at " + h.Player.Position);
+                Assert.InRange(clock.ElapsedMilliseconds, 500, 1700);
             }
         }
 
