@@ -9,7 +9,7 @@ namespace ExampleHost
 {
     /// <summary>
     /// Shows LargeVideo (default) or UCtrlVideo ("uctrl") docked in a form; "rausch" sets IsRausch. It
-    /// does the host's part of IVideo: opens what VidChange names, grabs stills, saves them as PNG.
+    /// does the host's part of IVideo: opens what VidChange names, deletes what VidDelete asks for, grabs stills, saves them as PNG.
     /// </summary>
     internal static class Program
     {
@@ -56,6 +56,11 @@ namespace ExampleHost
                 string file = Path.Combine(grabFolder, "grab" + (++grabCount) + ".png");
                 bmp.Save(file, ImageFormat.Png);
                 status.Text = "Grab of frame " + frame + " saved to " + file;
+            };
+            video.VidDelete += () =>
+            {
+                video.VideoDelete();
+                status.Text = "Video deleted";
             };
             video.DetachVideo += isTouch => status.Text = "Detach requested" + (isTouch ? " (touch)" : "");
             video.FinishSurvey += param => status.Text = "Survey finished";
