@@ -148,19 +148,21 @@ namespace Tests
         }
 
         [Fact]
-        public void AnUnsupportedFileRaisesOfflineAndThrows_AndReleaseFreesTheFile()
+        public void AnUnsupportedFileThrowsWithoutGoingOffline_AndReleaseFreesTheFile()
         {
             string text = Path.Combine(_dir, "notes.avi");
             File.WriteAllText(text, "not a video");
             Exception ex = Assert.ThrowsAny<Exception>(() => _player.PlayFile(text));
             Assert.StartsWith("The media is not supported.", ex.Message);
-            Assert.Equal(1, _offline);
+            // Offline would disable the controls' video tab; a failed load only throws.
+            Assert.Equal(0, _offline);
             Assert.Equal(0, _ready);
             Assert.False(_player.ReadyForCapture);
             Assert.Null(_player.CaptureFrame(false));
 
             string clip = Avi(25);
             _player.PlayFile(clip);
+            Assert.Equal(1, _ready);
             _player.ReleaseFile();
             File.Delete(clip);
             Assert.False(File.Exists(clip));

@@ -195,8 +195,8 @@ namespace SELRABEX.raldaZo
         }
 
         /// <summary>
-        /// Builds the graph for the file and cues its first frame paused. On failure Offline is
-        /// raised, the graph released and the error thrown.
+        /// Builds the graph for the file and cues its first frame paused. On failure the graph is
+        /// released and the error thrown; the player stays usable for another file.
         /// </summary>
         public void PlayFile(string sFile, bool forceAutoConnect = false)
         {
@@ -273,7 +273,6 @@ namespace SELRABEX.raldaZo
             catch (Exception ex)
             {
                 LogUpdate?.Invoke("error: Could not play the file: " + ex.Message);
-                Offline?.Invoke();
                 ReleaseFile();
                 throw;
             }
