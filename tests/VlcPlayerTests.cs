@@ -154,6 +154,8 @@ namespace Tests
                 TestUtil.Wait(500);
                 Assert.True(h.Player.Paused);
                 Assert.True(h.Player.IsMediaLoaded);
+                // The cue's Play is part of the load: the controls would lock the tab as if playing.
+                Assert.Equal(0, h.Count("MediaPlaying"));
             }
         }
 

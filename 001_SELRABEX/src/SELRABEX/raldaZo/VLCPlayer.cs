@@ -26,6 +26,7 @@ namespace SELRABEX.raldaZo
         private string _sTempPath;
         private float _lastKnownFrameRate;
         private bool _isMediaLoading;
+        private bool _isCueing; // the load's Play before its Pause is not the user's Play
         private bool _isStreamRecording; // Added to track stream recording state
 
         #region Recording Members
@@ -117,7 +118,7 @@ namespace SELRABEX.raldaZo
 
             _mediaPlayer = new MediaPlayer(_libVLC);
             _mediaPlayer.SnapshotTaken += _mediaPlayer_SnapshotTaken;
-            _mediaPlayer.Playing += (sender, e) => OnMediaPlaying();
+            _mediaPlayer.Playing += (sender, e) => { if (!_isCueing) OnMediaPlaying(); };
 
             _videoView = new VideoView
             {
@@ -193,11 +194,13 @@ namespace SELRABEX.raldaZo
                 if (media.IsParsed)
                 {
                     OnReady();
+                    _isCueing = true;
                     _mediaPlayer.Play();
                     // Play followed by Pause once the video output is up loads the file and shows
                     // a paused first frame instead of starting playback (a Pause before that finds
                     // the player still opening and does nothing); network streams skip the Pause
-                    // and keep playing.
+                    // and keep playing. LibVLC reports Playing before the video output exists, so
+                    // the cue raises no MediaPlaying.
                     SpinWait.SpinUntil(() => _mediaPlayer.VoutCount > 0 || _mediaPlayer.State > VLCState.Paused, 5000);
                     _mediaPlayer.Pause();
                 }
@@ -211,6 +214,7 @@ namespace SELRABEX.raldaZo
                 // lets Play, Pause, Seek and the state properties respond again. The early return
                 // for a missing file leaves the flag set.
                 _isMediaLoading = false;
+                _isCueing = false;
             }
         }
 
