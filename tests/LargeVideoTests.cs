@@ -323,6 +323,23 @@ namespace Tests
         }
 
         [Fact]
+        public void SavedSettingsKeepTheirDefaultsAndAStreamAddedToTheHistory()
+        {
+            // A first start has no user.config (Mono's settings provider keeps its folder in a static field).
+            string folder = (string)typeof(LocalFileSettingsProvider).Assembly.GetType("System.Configuration.CustomizableFileSettingsProvider")
+                .GetField("userLocalPath", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            File.Delete(Path.Combine(folder, "user.config"));
+            // Fresh instances read user.config as the next start does. The address is added in place
+            // and saved, as UpdateStreamHistory does.
+            ApplicationSettingsBase first = (ApplicationSettingsBase)Activator.CreateInstance(VideoHost.Settings.GetType());
+            ((System.Collections.Specialized.StringCollection)first["streamHistory"]).Add("http://localhost/live.ts");
+            first.Save();
+            ApplicationSettingsBase next = (ApplicationSettingsBase)Activator.CreateInstance(VideoHost.Settings.GetType());
+            Assert.Equal("FFMPEG", next["preferedSource"]);
+            Assert.Equal(new[] { "http://localhost/live.ts" }, ((System.Collections.Specialized.StringCollection)next["streamHistory"]).Cast<string>());
+        }
+
+        [Fact]
         public void LiveTabRecordsStopsWithTwoPressesAndTheSurveyThenExportsSavesAndDiscards()
         {
             VideoJobs.UseCapture(VideoJobs.Camera, VideoJobs.Compressor);

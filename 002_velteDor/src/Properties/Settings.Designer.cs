@@ -4,6 +4,7 @@ namespace velteDor.Properties
     using System.Runtime.CompilerServices;
     using System.CodeDom.Compiler;
     using System.Collections.Specialized;
+    using System.ComponentModel;
     using System.Configuration;
 
     [GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "17.8.0.0")]
@@ -57,6 +58,17 @@ namespace velteDor.Properties
             {
                 this["UpgradeRequired"] = (object)value;
             }
+        }
+
+        /// <summary>
+        /// Mono writes a value never assigned (a default, or a collection changed in place) as
+        /// empty, so each value is assigned again just before it is saved.
+        /// </summary>
+        protected override void OnSettingsSaving(object sender, CancelEventArgs e)
+        {
+            foreach (SettingsPropertyValue value in PropertyValues)
+                value.PropertyValue = value.PropertyValue;
+            base.OnSettingsSaving(sender, e);
         }
     }
 }
