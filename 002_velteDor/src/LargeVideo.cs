@@ -275,8 +275,8 @@ namespace velteDor
 		}
 
         /// <summary>
-        /// The capture and video players are disposed after the base class. Either may be null, so
-        /// failures are ignored.
+        /// The capture, video and stream players are disposed after the base class. Any may be null,
+        /// so failures are ignored.
         /// </summary>
         protected override void Dispose( bool disposing )
 		{
@@ -292,6 +292,8 @@ namespace velteDor
             try { _capture.Dispose(); }
             catch { }
             try { _video.Dispose(); }
+            catch { }
+            try { _stream.Dispose(); }
             catch { }
 		}
         #endregion

@@ -334,7 +334,7 @@ namespace velteDor.uCtrl
             }
             base.Dispose(disposing);
             // Players are disposed after the base control. Failures are swallowed so one failing
-            // player does not stop the other from being released.
+            // player does not stop the others from being released.
             try
             {
                 _capture?.Dispose();
@@ -343,6 +343,11 @@ namespace velteDor.uCtrl
             try
             {
                 _video?.Dispose();
+            }
+            catch { }
+            try
+            {
+                _stream?.Dispose();
             }
             catch { }
         }
