@@ -9,7 +9,8 @@ namespace ExampleHost
 {
     /// <summary>
     /// Shows LargeVideo (default) or UCtrlVideo ("uctrl") docked in a form; "rausch" sets IsRausch. It
-    /// does the host's part of IVideo: opens what VidChange names, deletes what VidDelete asks for, grabs stills, saves them as PNG.
+    /// does the host's part of IVideo: opens what VidChange names, deletes what VidDelete asks for,
+    /// grabs stills, saves them as PNG.
     /// </summary>
     internal static class Program
     {

@@ -199,9 +199,7 @@ namespace Tests
                 VideoHost h = new VideoHost(new UCtrlVideo());
                 h.Tab(2);
                 Open(h, server.Url);
-                LibVLCSharp.Shared.MediaPlayer native = (LibVLCSharp.Shared.MediaPlayer)typeof(VLCPlayer)
-                    .GetField("_mediaPlayer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                    .GetValue(h.Field<VLCPlayer>("_stream"));
+                LibVLCSharp.Shared.MediaPlayer native = VlcHost.NativeOf(h.Field<VLCPlayer>("_stream"));
                 h.Dispose();
                 // A player left playing keeps reading the stream and the process from exiting.
                 Assert.True(native.NativeReference == IntPtr.Zero || !native.IsPlaying);

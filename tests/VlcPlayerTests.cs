@@ -54,7 +54,10 @@ namespace Tests
             Assert.True(TestUtil.Pump(() => Player.Position.TotalMilliseconds > 200));
         }
 
-        public MediaPlayer Native => (MediaPlayer)typeof(VLCPlayer).GetField("_mediaPlayer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Player);
+        public MediaPlayer Native => NativeOf(Player);
+
+        /// <summary>The LibVLC player behind a VLCPlayer.</summary>
+        public static MediaPlayer NativeOf(VLCPlayer player) => (MediaPlayer)typeof(VLCPlayer).GetField("_mediaPlayer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(player);
 
         public void Dispose()
         {
