@@ -146,6 +146,13 @@ namespace Tests
         /// </summary>
         public static void SourceSwitch(VideoHost h)
         {
+            // With nothing loaded, OK shows the load's error and "No Video File".
+            using (TestUtil.DialogAnswerer answers = new TestUtil.DialogAnswerer(f => f is FrmVideoSource ? VideoHost.Choose(f, "FFMPEG") : DialogResult.OK))
+            {
+                h.Field<ToolStripMenuItem>("_videoSourceSettingsToolStripMenuItem").PerformClick();
+                Assert.Equal(2, answers.Seen.Count);
+            }
+            Assert.Equal("No Video File", h.Text("_tbVideoDetails"));
             h.Video.ChangeVid(Clip("source"));
             IVmr9Player first = h.Field<IVmr9Player>("_video");
             using (new TestUtil.DialogAnswerer(f => VideoHost.Choose(f, "LAV")))

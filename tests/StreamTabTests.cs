@@ -217,6 +217,12 @@ namespace Tests
                 Assert.Equal(100, h.Video.MaxFrames);
                 Assert.True(TestUtil.Pump(() => video.Paused));
                 Assert.Equal("Duration(00:00:04) FPS[25] 160x120 LibVLC", h.Text("_tbVideoDetails"));
+                // Choosing VLC again keeps this player and reloads the file in it.
+                using (new TestUtil.DialogAnswerer(f => VideoHost.Choose(f, "VLC")))
+                    h.Field<ToolStripMenuItem>("_videoSourceSettingsToolStripMenuItem").PerformClick();
+                Assert.Same(video, h.Field<VLCPlayer>("_video"));
+                Assert.Equal("Duration(00:00:04) FPS[25] 160x120 LibVLC", h.Text("_tbVideoDetails"));
+                Assert.True(TestUtil.Pump(() => video.Paused));
 
                 h.Click("cbVideoPlay");
                 Assert.True(TestUtil.Pump(() => video.Position.TotalSeconds > 0.5));

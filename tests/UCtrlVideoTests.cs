@@ -109,6 +109,10 @@ namespace Tests
                 Assert.True(TestUtil.Pump(() => auto.Val >= 3, 5000));
                 Assert.True(TestUtil.Pump(() => auto.Val < 2, 5000));
                 Assert.Equal(0, manual.Val);
+                // A maximum lowered to the bar's value keeps it running and wrapping.
+                Assert.True(TestUtil.Pump(() => auto.Val >= 3, 5000));
+                auto.MaxVal = 2;
+                Assert.True(TestUtil.Pump(() => auto.Val == 1, 5000));
             }
         }
     }

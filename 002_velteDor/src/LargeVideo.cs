@@ -286,6 +286,11 @@ namespace velteDor
 				{
 					components.Dispose();
 				}
+                // The hand-made timers are not in components.
+                _videoTmr.Dispose();
+                _captureTmr.Dispose();
+                _seekTimer.Dispose();
+                _recordButtonTimer.Dispose();
 			}
 			base.Dispose( disposing );
 
@@ -697,9 +702,9 @@ namespace velteDor
 							_tabVidContext.SelectedIndex = 2;
 						return;
 					}
-                    // Only an empty string disables grabs here. A null path, as left by InitVid
-                    // failures or going offline, still reports capable.
-                    if (_sActiveVideo == "")
+                    // An empty path (deleted or released) or a null one (nothing loaded, a failed
+                    // load or going offline) disables grabs here.
+                    if (string.IsNullOrEmpty(_sActiveVideo))
                         CapCapable(false);
                     else CapCapable(true);
                 }
@@ -993,7 +998,6 @@ namespace velteDor
                 cbPause.Text = "Pause";
                 CapCapable(true);
                 RecordContinue?.Invoke();
-                RecordContinue?.Invoke();
             }
             else
             {
@@ -1214,9 +1218,9 @@ namespace velteDor
                     {
                         // seek
                         _video.SetPosition((double)_ctbVid.Value / 1000 );
-                        // Assigning the frame box raises nudFrame_ValueChanged. A frame past the
-                        // box's Maximum throws here, and the empty catch below absorbs it.
-                        decimal nIntFRamePos = (_nudFrame.Value = Convert.ToDecimal(_video.CurrentPublishedFrame ));
+                        // Assigning the frame box raises nudFrame_ValueChanged, so a frame past the
+                        // box's Maximum is not assigned.
+                        decimal nIntFRamePos = Convert.ToDecimal(_video.CurrentPublishedFrame );
                         if (nIntFRamePos < _nudFrame.Maximum)
                         {
                             _nudFrame.Value = _nudFrame.Value = Convert.ToDecimal(nIntFRamePos );
@@ -1271,14 +1275,14 @@ namespace velteDor
         }
 
         /// <summary>
-        /// Off the UI thread it reruns itself there through Invoke and then returns true. On any
+        /// Off the UI thread it reruns itself there through Invoke and returns its result. On any
         /// load failure the controls fall back and it returns false.
         /// </summary>
         private bool InitVid(string sVidPath)
         {
             if (this.InvokeRequired)
             {
-                this.Invoke(new Func<bool>(() => InitVid(sVidPath)));
+                return (bool)this.Invoke(new Func<bool>(() => InitVid(sVidPath)));
             }
             else
             {
@@ -2796,6 +2800,7 @@ namespace velteDor
                 ((VLCPlayer)_stream).PlayNetworkStream(f.Source);
                 _streamSource = f.Source;
             }
+            f.Dispose();
         }
 
         /// <summary>
@@ -3077,8 +3082,8 @@ namespace velteDor
         }
 
         /// <summary>
-        /// Reruns on the UI thread if needed. After OK the current player is stopped and disposed
-        /// before a replacement is chosen, and the loaded file is then reloaded.
+        /// Reruns on the UI thread if needed. After OK the current player is stopped, disposed if
+        /// a replacement is built, and the loaded file is then reloaded.
         /// </summary>
         private void videoSourceSettingsToolStripMenuItem_Click(object sender, EventArgs e)
         {
@@ -3095,15 +3100,15 @@ namespace velteDor
             if (DialogResult.OK == frm.DialogResult)
             {
                 // release and back to blank
-                // if Source is VLC _video will have been Vmr9Player and so needs to be disposed of in prep for the VLCPlayer instance
-                // vice-versa for other sources
+                // if Source is VLC a Vmr9Player is disposed of in prep for the VLCPlayer instance
+                // vice-versa for other sources; a VLCPlayer kept for VLC is not disposed
                 _video.Stop();
-                _video.Dispose();
 
                 // A VLC choice builds a new VLCPlayer only when the current player is a
                 // Vmr9Player.
                 if (velteDor.Properties.Settings.Default.preferedSource == "VLC" && _video.GetType() == typeof(Vmr9Player))
                 {
+                    _video.Dispose();
                     _video = new VLCPlayer(_pnlVideo);
                     ((VLCPlayer)_video).AttachContextMenu(_videoMenu);
                     _video.CaptureComplete += new Vmr9Player.BitmapCaptureReady(_video_CaptureComplete);
@@ -3116,6 +3121,7 @@ namespace velteDor
                 {
                     // Any non-VLC choice builds a new Vmr9Player, even if the current player is
                     // already one, and passes it the new source name.
+                    _video.Dispose();
                     _video = new Vmr9Player(_pnlVideo, Handle, velteDor.Properties.Settings.Default.preferedSource);
                     _video.LogUpdate += new Vmr9Player.LogLogUpdate(_video_LogUpdate);
                     _video.UpdateUserSourcePref = velteDor.Properties.Settings.Default.preferedSource;
@@ -3132,7 +3138,6 @@ namespace velteDor
 
                 UpdateVideoDisplay();
                 InitVid(_sActiveVideo);
-                _video.PlayFile(_sActiveVideo, false);
             }
         }
 

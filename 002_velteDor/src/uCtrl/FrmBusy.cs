@@ -112,10 +112,11 @@ namespace velteDor.uCtrl
 
         private void timer1_Tick(object sender, EventArgs e)
         {
-            // Incrementing past Maximum would throw, so the bar wraps to Minimum once it reaches
+            // Incrementing past Maximum would throw, so the step stops at Maximum (a lowered
+            // MaxVal may have pulled Value there) and the bar wraps to Minimum once it reaches
             // Maximum; with the default 0..100 range it climbs one step per tick and restarts at
             // 0.
-            this._progressBar1.Value++;
+            this._progressBar1.Value = Math.Min(this._progressBar1.Value + 1, this._progressBar1.Maximum);
             if (this._progressBar1.Value >= this._progressBar1.Maximum)
             {
                 this._progressBar1.Value = this._progressBar1.Minimum;

@@ -331,6 +331,11 @@ namespace velteDor.uCtrl
             if (disposing && components != null)
             {
                 components.Dispose();
+                // The hand-made timers are not in components.
+                _videoTmr.Dispose();
+                _captureTmr.Dispose();
+                _seekTimer.Dispose();
+                _recordButtonTimer.Dispose();
             }
             base.Dispose(disposing);
             // Players are disposed after the base control. Failures are swallowed so one failing
@@ -1586,8 +1591,8 @@ namespace velteDor.uCtrl
                     return;
                 }
                 // An empty string means the video was deleted or released. Null means nothing was
-                // loaded yet or the player went offline.
-                if (_sActiveVideo == "")
+                // loaded yet or the player went offline. Either leaves nothing to grab.
+                if (string.IsNullOrEmpty(_sActiveVideo))
                 {
                     CapCapable?.Invoke(false);
                     return;
@@ -2069,7 +2074,7 @@ namespace velteDor.uCtrl
                 {
                     // The bar counts milliseconds, so 12,750 ms seeks to 12.75 s.
                     _video.SetPosition(_ctbVid.Value / 1000d);
-                    decimal frame = _nudFrame.Value = Convert.ToDecimal(_video.CurrentPublishedFrame);
+                    decimal frame = Convert.ToDecimal(_video.CurrentPublishedFrame);
                     if (frame < _nudFrame.Maximum) _nudFrame.Value = frame;
                 }
                 // Record every value, including ones written by the timer, so the next jump is
@@ -2115,7 +2120,7 @@ namespace velteDor.uCtrl
             if (InvokeRequired)
             {
                 // Re-run on the UI thread, because the controls below belong to it.
-                Invoke(new Func<bool>(() => InitVid(sVidPath)));
+                return (bool)Invoke(new Func<bool>(() => InitVid(sVidPath)));
             }
             else
             {
@@ -2676,6 +2681,7 @@ namespace velteDor.uCtrl
                 ((VLCPlayer)_stream).PlayNetworkStream(h.Source);
                 _streamSource = h.Source;
             }
+            h.Dispose();
         }
         private void UpdateStreamHistory()
         {
@@ -2985,7 +2991,6 @@ namespace velteDor.uCtrl
                 // Reload the current file into the new player, so the frame box, bar and details
                 // line match it.
                 InitVid(_sActiveVideo);
-                _video.PlayFile(_sActiveVideo, false);
             }
         }
         private void cbVideoForward_Click(object sender, EventArgs e)
@@ -3113,6 +3118,7 @@ namespace velteDor.uCtrl
             };
             logForm.Controls.Add(logTextBox);
             logForm.ShowDialog();
+            logForm.Dispose();
         }
 
         private void viewLogToolStripMenuItem_Click(object sender, EventArgs e)
@@ -3134,6 +3140,7 @@ namespace velteDor.uCtrl
             };
             logForm.Controls.Add(logTextBox);
             logForm.ShowDialog();
+            logForm.Dispose();
         }
     }
 }
