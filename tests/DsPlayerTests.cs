@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -9,11 +10,14 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>DsPlayer on the DirectShow stand-in, playing AVI files the tests write.</summary>
+    /// <summary>
+    /// DsPlayer on the DirectShow stand-in, playing AVI files the tests write into a preview panel that
+    /// lies inside its form, the video window's owner.
+    /// </summary>
     public class DsPlayerTests : IDisposable
     {
-        private readonly Form _form = new Form { ClientSize = new Size(320, 240) };
-        private readonly Panel _panel = new Panel { Dock = DockStyle.Fill };
+        private readonly Form _form = new Form { ClientSize = new Size(380, 260) };
+        private readonly Panel _panel = new Panel { Location = new Point(40, 10), Size = new Size(320, 240) };
         private readonly DsPlayer _player;
         private readonly string _dir = TestUtil.TempDir("dsplayer");
         private int _ready, _offline, _stopping;
@@ -23,7 +27,7 @@ namespace Tests
         {
             _form.Controls.Add(_panel);
             _form.Show();
-            _player = new DsPlayer(_panel, _panel.Handle);
+            _player = new DsPlayer(_panel, _form.Handle);
             _player.Ready += () => _ready++;
             _player.Offline += () => _offline++;
             _player.Stopping += () => _stopping++;
@@ -151,6 +155,37 @@ namespace Tests
             Assert.True(IsBarAt(bmp, 0));
             Assert.Equal(96, bmp.GetPixel(80, 2).R);
             Assert.Equal(0, bmp.GetPixel(80, 117).R);
+        }
+
+        [Fact]
+        public void CaptureFrame_ReleasesTheBitmapItMakes()
+        {
+            _player.PlayFile(TestUtil.WriteAvi(Path.Combine(_dir, "large.avi"), 640, 480, 25, 2));
+            Grab().Dispose();
+            long before = Memory();
+            for (int i = 0; i < 40; i++)
+                Grab().Dispose();
+            // Each 640x480 bitmap left behind would hold 0.9 MB.
+            Assert.InRange(Memory() - before, long.MinValue, 12 << 20);
+        }
+
+        private static long Memory()
+        {
+            using (Process self = Process.GetCurrentProcess())
+                return self.WorkingSet64;
+        }
+
+        [Fact]
+        public void PlayFile_WithNoHandlersAttached_LoadsAGoodFileAndThrowsTheFailureOfABadOne()
+        {
+            string text = Path.Combine(_dir, "notes.avi");
+            File.WriteAllText(text, "not a video");
+            using (DsPlayer player = new DsPlayer(_panel, _form.Handle))
+            {
+                player.PlayFile(Avi());
+                Assert.Equal(2.0, player.Duration.TotalSeconds, 3);
+                Assert.IsType<COMException>(Assert.ThrowsAny<Exception>(() => player.PlayFile(text)));
+            }
         }
 
         [Fact]

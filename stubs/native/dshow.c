@@ -4,7 +4,8 @@
  *   DirectShow stand-in's [ComImport] base class DirectShowLib.DsComObject;
  * - user32.dll GetDC, ReleaseDC, FindWindow and DestroyWindow (Win32, WindowUtil);
  * - gdi32.dll CreateDIBitmap (Win32, DsPlayer.CaptureFrame), building the bitmap with libgdiplus,
- *   because under Mono an HBITMAP is a libgdiplus GpBitmap*.
+ *   because under Mono an HBITMAP is a libgdiplus GpBitmap*, and DeleteObject (DsPlayer, RauschCapture),
+ *   disposing such a bitmap.
  * Built three times from this one file as libole32.so, libuser32.so and libgdi32.so.
  */
 #include <stdint.h>
@@ -223,4 +224,16 @@ void *CreateDIBitmap(void *hdc, const BitmapInfoHeader *lpbmih, uint32_t fdwInit
 		unlockBits(bitmap, &locked);
 	}
 	return bitmap;
+}
+
+/* Deletes a bitmap (the only GDI object handed out here): under Mono an HBITMAP is a libgdiplus image. */
+int32_t DeleteObject(void *obj)
+{
+	static void *gdiplus;
+	DisposeImageFn disposeImage;
+
+	if (gdiplus == NULL)
+		gdiplus = dlopen("libgdiplus.so.0", RTLD_LAZY | RTLD_GLOBAL);
+	disposeImage = gdiplus == NULL ? NULL : (DisposeImageFn)dlsym(gdiplus, "GdipDisposeImage");
+	return obj != NULL && disposeImage != NULL && disposeImage(obj) == 0;
 }

@@ -59,6 +59,9 @@ public class DsPlayer : IDisposable
 
 	private bool _paused;
 
+	[DllImport("gdi32.dll")]
+	private static extern bool DeleteObject(IntPtr hObject);
+
 	public bool Playing => _playing;
 
 	public bool Stopped => _stopped;
@@ -205,6 +208,7 @@ public class DsPlayer : IDisposable
 			Marshal.ReleaseComObject(_videoWindow);
 			_videoWindow = null;
 		}
+		_tmrEvents.Stop();
 		_stopped = true;
 		_paused = false;
 		_playing = false;
@@ -358,11 +362,11 @@ public class DsPlayer : IDisposable
 			// player stopped.
 			DsError.ThrowExceptionForHR(_mediaCtrl.Run());
 			_mediaCtrl.Pause();
-			Ready();
+			Ready?.Invoke();
 		}
 		catch (System.Exception ex)
 		{
-			Offline();
+			Offline?.Invoke();
 			Dispose();
 			throw ex;
 		}
@@ -534,7 +538,7 @@ public class DsPlayer : IDisposable
 			}
 			// A copy is handed on so the caller's Bitmap stays valid after the source bitmap is
 			// disposed below.
-			this.CaptureComplete(new Bitmap(bitmap));
+			this.CaptureComplete?.Invoke(new Bitmap(bitmap));
 			bitmap.Dispose();
 		}
 		catch (System.Exception ex)
@@ -555,6 +559,7 @@ public class DsPlayer : IDisposable
 			zero = IntPtr.Zero;
 			if (zero3 != IntPtr.Zero)
 			{
+				DeleteObject(zero3);
 				zero3 = IntPtr.Zero;
 			}
 			if (zero2 != IntPtr.Zero)
