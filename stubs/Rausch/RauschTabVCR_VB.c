@@ -7,8 +7,8 @@
  *   recording and not paused; Stop writes the index, fills in the header and closes the file. Windows
  *   paths are taken as given, with '\' read as '/'.
  * - GetFrame hands out the current test pattern (320x240) as an HBITMAP, which under Mono is a libgdiplus
- *   GpBitmap* (made through dlopen("libgdiplus.so.0"), so Image.FromHbitmap takes it). The driver keeps
- *   the bitmap it handed out and frees it on the next GetFrame or on the last Close.
+ *   GpBitmap* (made through dlopen("libgdiplus.so.0"), so Image.FromHbitmap takes it). The bitmap is the
+ *   caller's, to be deleted with gdi32 DeleteObject (the native stand-in's disposes a libgdiplus image).
  * - The preview window given to SetPreview is not painted; SetPreviewSize and SetBitrate are kept only.
  * Every call returns 0 on success, RTVCR_E_* below otherwise.
  */
@@ -48,7 +48,6 @@ static unsigned film_frames;
 static long movi_pos;
 static pthread_t writer;
 static struct timespec opened_at;
-static void *last_frame;
 
 /* The test pattern: eight colour bars over a grey strip in which a white block moves 4 px a frame. */
 static uint32_t pattern(int x, int y, int w, int h, unsigned frame)
@@ -356,9 +355,7 @@ int RTVCR_GetFrame(void **hbmp)
 				row[x] = 0xFF000000 | pattern(x, y, GRAB_W, GRAB_H, frame);
 		}
 		GdipBitmapUnlockBits(bmp, &data);
-		if (last_frame)
-			GdipDisposeImage(last_frame);
-		last_frame = *hbmp = bmp;
+		*hbmp = bmp;
 	}
 	pthread_mutex_unlock(&lock);
 	return res;
@@ -372,9 +369,6 @@ int RTVCR_Close(void)
 		RTVCR_Stop();
 	pthread_mutex_lock(&lock);
 	if (--open_count == 0) {
-		if (last_frame)
-			GdipDisposeImage(last_frame);
-		last_frame = NULL;
 		preview_window = NULL;
 		film_name[0] = 0;
 	}

@@ -39,6 +39,8 @@ namespace SELRABEX.raldaZo {
         public static extern int RTVCR_GetFrame(out IntPtr hbmp);
         [DllImport(DLLName)]
         public static extern int RTVCR_SetBitrate(int value);
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
         #endregion
 
         #region Private Members
@@ -319,9 +321,11 @@ namespace SELRABEX.raldaZo {
             int res = RTVCR_GetFrame(out hbmp);
             if(hbmp != IntPtr.Zero) {
                 var image = Image.FromHbitmap(hbmp);
+                DeleteObject(hbmp);
                 // Handlers receive a clone of the grabbed frame. If the driver returns no bitmap,
                 // no event is raised.
-                CaptureComplete.Invoke((Bitmap)image.Clone(), -1, -1);
+                CaptureComplete?.Invoke((Bitmap)image.Clone(), -1, -1);
+                image.Dispose();
             }
         }
         public void RepaintVideo() { }
