@@ -4,7 +4,7 @@
  *   DirectShow stand-in's [ComImport] base class DirectShowLib.DsComObject;
  * - user32.dll GetDC, ReleaseDC, FindWindow and DestroyWindow (Win32, WindowUtil);
  * - gdi32.dll CreateDIBitmap (Win32, DsPlayer.CaptureFrame), building the bitmap with libgdiplus,
- *   because under Mono an HBITMAP is a libgdiplus GpBitmap*, and DeleteObject (DsPlayer, RauschCapture),
+ *   because under Mono an HBITMAP is a libgdiplus GpBitmap*, and DeleteObject (Win32: DsPlayer, RauschCapture),
  *   disposing such a bitmap.
  * Built three times from this one file as libole32.so, libuser32.so and libgdi32.so.
  */

@@ -59,9 +59,6 @@ public class DsPlayer : IDisposable
 
 	private bool _paused;
 
-	[DllImport("gdi32.dll")]
-	private static extern bool DeleteObject(IntPtr hObject);
-
 	public bool Playing => _playing;
 
 	public bool Stopped => _stopped;
@@ -559,7 +556,7 @@ public class DsPlayer : IDisposable
 			zero = IntPtr.Zero;
 			if (zero3 != IntPtr.Zero)
 			{
-				DeleteObject(zero3);
+				Win32.DeleteObject(zero3);
 				zero3 = IntPtr.Zero;
 			}
 			if (zero2 != IntPtr.Zero)

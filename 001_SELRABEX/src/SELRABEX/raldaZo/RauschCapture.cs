@@ -39,8 +39,6 @@ namespace SELRABEX.raldaZo {
         public static extern int RTVCR_GetFrame(out IntPtr hbmp);
         [DllImport(DLLName)]
         public static extern int RTVCR_SetBitrate(int value);
-        [DllImport("gdi32.dll")]
-        private static extern bool DeleteObject(IntPtr hObject);
         #endregion
 
         #region Private Members
@@ -321,7 +319,7 @@ namespace SELRABEX.raldaZo {
             int res = RTVCR_GetFrame(out hbmp);
             if(hbmp != IntPtr.Zero) {
                 var image = Image.FromHbitmap(hbmp);
-                DeleteObject(hbmp);
+                Win32.DeleteObject(hbmp);
                 // Handlers receive a clone of the grabbed frame. If the driver returns no bitmap,
                 // no event is raised.
                 CaptureComplete?.Invoke((Bitmap)image.Clone(), -1, -1);

@@ -51,6 +51,9 @@ public class Win32
 	[DllImport("gdi32.dll")]
 	public static extern IntPtr CreateDIBitmap(IntPtr hdc, ref Bitmapinfoheader lpbmih, uint fdwInit, byte[] lpbInit, ref Bitmapinfo lpbmi, uint fuUsage);
 
+	[DllImport("gdi32.dll")]
+	public static extern bool DeleteObject(IntPtr hObject);
+
 	public static string GetVfwError(int hr)
 	{
 		return DsError.GetErrorText(hr);
