@@ -177,6 +177,8 @@ namespace Tests
                 h.Player.Pause();
                 Assert.Equal(1, h.Count("Pausing"));
                 Assert.True(TestUtil.Pump(() => h.Player.Paused));
+                // Paused, the position and frame stay where playback stopped, for the frame box and grabs.
+                Assert.True(h.Player.Position.TotalMilliseconds > 200 && h.Player.CurrentFrame > 0, "at " + h.Player.Position);
 
                 h.Player.Stop();
                 Assert.Equal(1, h.Count("Stopping"));
@@ -274,6 +276,20 @@ namespace Tests
                 Assert.True(h.Player.Stopped);
                 Assert.False(h.Player.IsMediaLoaded);
                 Assert.Equal(TimeSpan.Zero, h.Player.Duration);
+            }
+        }
+
+        [Fact]
+        public void MissingFileAfterALoadLeavesThePlayerResponding()
+        {
+            using (VlcHost h = new VlcHost())
+            {
+                h.Load(Avi());
+                h.Player.PlayFile(Path.Combine(_dir, "missing.avi"));
+                // Nothing is loaded in its place: the file already loaded still answers and plays.
+                Assert.True(h.Player.Paused);
+                h.PlayOn();
+                Assert.True(h.Player.Playing);
             }
         }
 

@@ -174,6 +174,7 @@ namespace SELRABEX.raldaZo
             if (!File.Exists(sFile))
             {
                 Console.WriteLine("File not found: " + sFile);
+                _isMediaLoading = _mediaPlayerSemaphore.CurrentCount == 0; // still set only while another load runs
                 return;
             }
 
@@ -211,9 +212,9 @@ namespace SELRABEX.raldaZo
             {
                 _mediaPlayerSemaphore.Release();
                 // The loading flag is cleared in finally, so a parse failure or exception still
-                // lets Play, Pause, Seek and the state properties respond again. The early return
-                // for a missing file leaves the flag set.
-                _isMediaLoading = false;
+                // lets Play, Pause, Seek and the state properties respond again. It stays set when
+                // Release has handed the semaphore to a load that was queued behind this one.
+                _isMediaLoading = _mediaPlayerSemaphore.CurrentCount == 0;
                 _isCueing = false;
             }
         }
@@ -247,7 +248,7 @@ namespace SELRABEX.raldaZo
             finally
             {
                 _mediaPlayerSemaphore.Release();
-                _isMediaLoading = false;
+                _isMediaLoading = _mediaPlayerSemaphore.CurrentCount == 0;
             }
         }
         public void RecordStreamStart(string sFile, int bufferMS = 250)
@@ -327,7 +328,7 @@ namespace SELRABEX.raldaZo
         public void Pause()
         {
             if (_isMediaLoading) return;
-            ExecuteMediaPlayerAction(() => _mediaPlayer.Pause());
+            ExecuteMediaPlayerAction(() => _mediaPlayer.SetPause(true));
             // Pausing and Stopping are raised even when the action was skipped or threw, because
             // ExecuteMediaPlayerAction gives no result back.
             OnPausing();
@@ -578,9 +579,9 @@ namespace SELRABEX.raldaZo
                 {
                     try
                     {
-                        // Time is reported only in the Playing state; while paused or stopped this
+                        // Time is reported in the Playing and Paused states; while stopped this
                         // returns 0, and so do CurrentFrame and Position.
-                        if (localMediaPlayer != null && localMediaPlayer.State == VLCState.Playing)
+                        if (localMediaPlayer != null && (localMediaPlayer.State == VLCState.Playing || localMediaPlayer.State == VLCState.Paused))
                         {
                             return localMediaPlayer.Time;
                         }
@@ -715,7 +716,7 @@ namespace SELRABEX.raldaZo
             }
 
             // The file bitmap is copied and then disposed, so the image handed out does not hold
-            // the snapshot file open.
+            // the snapshot file open, and the file is deleted.
             using (var tempBmp = new Bitmap(e.Filename))
             {
                 var bmp = new Bitmap(tempBmp);
@@ -723,6 +724,7 @@ namespace SELRABEX.raldaZo
                 // that was actually captured.
                 OnCaptureComplete(bmp, CurrentFrame, CurrentPublishedFrame);
             }
+            File.Delete(e.Filename);
         }
 
         public void DisplayDecoderProperties() { }
@@ -730,8 +732,7 @@ namespace SELRABEX.raldaZo
         public void DisplayRenderProperties() { }
 
         /// <summary>
-        /// Only the playback player and view are disposed; the LibVLC instance and the recording
-        /// engine stay alive.
+        /// The playback and recording players, the view and both LibVLC instances are disposed.
         /// </summary>
         public void Dispose()
         {
@@ -742,6 +743,9 @@ namespace SELRABEX.raldaZo
                 _overlayPanel.Controls.Remove(_videoView);
                 _mediaPlayer?.Dispose();
                 _videoView?.Dispose();
+                _recordingMediaPlayer?.Dispose();
+                _recordingLibVLC?.Dispose();
+                _libVLC?.Dispose();
             }
         }
 
