@@ -11,12 +11,12 @@ namespace DirectShowLib
 {
 	/// <summary>
 	/// A video capture device: 320x240 RGB32 at 25 fps while its graph runs: 75% colour bars with a
-	/// dark bar moving 4 pixels a frame. IAMDroppedFrames counts the frames delivered since it
-	/// started streaming; it never drops any. A device streams to one graph at a time: a graph run
-	/// later takes it over from an earlier one (which its owner has released, though the stand-in
-	/// cannot see COM releases).
+	/// dark bar moving 4 pixels a frame. Its capture pin's IAMDroppedFrames counts the frames
+	/// delivered since it started streaming; it never drops any. A device streams to one graph at a
+	/// time: a graph run later takes it over from an earlier one (which its owner has released,
+	/// though the stand-in cannot see COM releases).
 	/// </summary>
-	internal class CameraFilter : StandInFilter, IAMDroppedFrames
+	internal class CameraFilter : StandInFilter
 	{
 		internal const int Width = 320, Height = 240;
 		private const long FrameTime = 400000;
@@ -32,7 +32,7 @@ namespace DirectShowLib
 		internal CameraFilter(string device) : base(device)
 		{
 			_device = device;
-			AddPin("Capture", PinDirection.Output, PinCategory.Capture);
+			AddPin(new CapturePin(this));
 		}
 
 		internal override VideoFormat OfferedFormat(StandInPin output)
@@ -116,16 +116,24 @@ namespace DirectShowLib
 			return new Frame(Format, data);
 		}
 
-		public int GetNumDropped(out int plDropped)
+		/// <summary>The capture pin, which (as on a WDM capture device) carries IAMDroppedFrames.</summary>
+		private sealed class CapturePin : StandInPin, IAMDroppedFrames
 		{
-			plDropped = 0;
-			return HResult.S_OK;
-		}
+			internal CapturePin(CameraFilter camera) : base(camera, "Capture", PinDirection.Output, PinCategory.Capture)
+			{
+			}
 
-		public int GetNumNotDropped(out int plNotDropped)
-		{
-			plNotDropped = _delivered;
-			return HResult.S_OK;
+			public int GetNumDropped(out int plDropped)
+			{
+				plDropped = 0;
+				return HResult.S_OK;
+			}
+
+			public int GetNumNotDropped(out int plNotDropped)
+			{
+				plNotDropped = ((CameraFilter)Filter)._delivered;
+				return HResult.S_OK;
+			}
 		}
 	}
 

@@ -49,7 +49,11 @@ namespace DirectShowLib
 
 		internal StandInPin AddPin(string name, PinDirection direction, Guid category = default(Guid))
 		{
-			StandInPin pin = new StandInPin(this, name, direction, category);
+			return AddPin(new StandInPin(this, name, direction, category));
+		}
+
+		internal StandInPin AddPin(StandInPin pin)
+		{
 			_pins.Add(pin);
 			return pin;
 		}
@@ -118,7 +122,7 @@ namespace DirectShowLib
 		}
 	}
 
-	internal sealed class StandInPin : DsComObject, IPin
+	internal class StandInPin : DsComObject, IPin
 	{
 		internal StandInPin(StandInFilter filter, string name, PinDirection direction, Guid category)
 		{
@@ -626,8 +630,11 @@ namespace DirectShowLib
 		}
 
 		/// <summary>
-		/// Finds the interface on the filter itself, then (for an analog capture filter) on its
-		/// crossbar, then on the filters up and/or downstream of it.
+		/// Searches as DirectShow does. With no category: the filter, its pins, then the filters
+		/// downstream and upstream of it with their pins. LOOK_DOWNSTREAM_ONLY or LOOK_UPSTREAM_ONLY:
+		/// only what lies beyond the filter's output or input pins, not the filter or its own pins. A
+		/// pin category: the filter's output pin of that category (and major type, when given), then
+		/// what lies downstream of it. An analog capture filter's crossbar is found from the filter.
 		/// </summary>
 		public int FindInterface(DsGuid pCategory, DsGuid pType, IBaseFilter pbf, Guid riid, out object ppint)
 		{
@@ -638,7 +645,9 @@ namespace DirectShowLib
 				ppint = Graph.Filters.FirstOrDefault(f => f.Implements(riid));
 				return ppint == null ? HResult.E_NOINTERFACE : HResult.S_OK;
 			}
-			if (start.Implements(riid))
+			Guid category = pCategory;
+			bool upOnly = category == FindDirection.UpstreamOnly, downOnly = category == FindDirection.DownstreamOnly;
+			if (category == Guid.Empty && start.Implements(riid))
 			{
 				ppint = start;
 				return HResult.S_OK;
@@ -652,26 +661,29 @@ namespace DirectShowLib
 				ppint = crossbar;
 				return HResult.S_OK;
 			}
-			Guid category = pCategory;
-			bool up = category != FindDirection.DownstreamOnly, down = category != FindDirection.UpstreamOnly;
+			Func<object, bool> has = o => o.GetType().GetInterfaces().Any(i => i.GUID == riid);
+			IEnumerable<StandInPin> first = start.Pins.Where(p => upOnly ? p.Direction == PinDirection.Input : !downOnly || p.Direction == PinDirection.Output);
+			IPin categoryPin;
+			if (category != Guid.Empty && !upOnly && !downOnly)
+				first = FindPin(start, PinDirection.Output, category, pType, false, 0, out categoryPin) < 0 ? new StandInPin[0] : new[] { (StandInPin)categoryPin };
+			if (!upOnly && !downOnly)
+				ppint = first.FirstOrDefault(has);
 			HashSet<StandInFilter> seen = new HashSet<StandInFilter> { start };
-			Queue<StandInFilter> next = new Queue<StandInFilter>(seen);
-			while (next.Count > 0)
+			Queue<StandInPin> next = new Queue<StandInPin>(first);
+			while (ppint == null && next.Count > 0)
 			{
-				foreach (StandInPin pin in next.Dequeue().Pins)
-				{
-					StandInPin peer = pin.Peer;
-					if (peer == null || !(pin.Direction == PinDirection.Output ? down : up) || !seen.Add(peer.Filter))
-						continue;
-					if (peer.Filter.Implements(riid))
-					{
-						ppint = peer.Filter.Graph == null ? peer.Filter : peer.Filter.Graph.Published(peer.Filter);
-						return HResult.S_OK;
-					}
-					next.Enqueue(peer.Filter);
-				}
+				StandInPin pin = next.Dequeue(), peer = pin.Peer;
+				if (peer == null || !seen.Add(peer.Filter))
+					continue;
+				StandInFilter filter = peer.Filter;
+				if (filter.Implements(riid))
+					ppint = filter.Graph == null ? filter : filter.Graph.Published(filter);
+				else
+					ppint = filter.Pins.FirstOrDefault(has);
+				foreach (StandInPin onward in filter.Pins.Where(p => p.Direction == pin.Direction))
+					next.Enqueue(onward);
 			}
-			return HResult.E_NOINTERFACE;
+			return ppint == null ? HResult.E_NOINTERFACE : HResult.S_OK;
 		}
 
 		/// <summary>

@@ -532,7 +532,7 @@ namespace SELRABEX.raldaZo
                 int hr;
                 int frames = 0;
                 object o;
-                hr = _captureGraphBuilder.FindInterface(FindDirection.DownstreamOnly, PropSetID.DroppedFrames, _theDevice, typeof(IAMDroppedFrames).GUID, out o);
+                hr = _captureGraphBuilder.FindInterface(PinCategory.Capture, MediaType.Video, _theDevice, typeof(IAMDroppedFrames).GUID, out o);
                 if (hr == 0)
                 {
                     IAMDroppedFrames df = o as IAMDroppedFrames;
