@@ -206,6 +206,30 @@ namespace Tests
         }
 
         [Fact]
+        public void Record_WhenTheDeviceStopsDelivering_IsStoppedWithinTwoWatchWindows()
+        {
+            WriteList(Camera, Mjpeg, "None");
+            Open();
+            _capture.StartPreview();
+            string take = Path.Combine(_dir, "take.avi");
+            _capture.Record(take);
+            TestUtil.Wait(1000);
+
+            // Another preview of the same camera takes the device over, so the recording gets no more frames.
+            Panel other = new Panel { Dock = DockStyle.Bottom, Height = 60 };
+            _form.Controls.Add(other);
+            using (Answer(f => DialogResult.OK))
+            using (Vmr9Capture second = new Vmr9Capture(other, _form.Handle))
+            {
+                second.StartPreview();
+                Assert.True(TestUtil.Pump(() => !_capture.Recording, 20000));
+            }
+
+            Assert.Contains(_dialogs, d => d.StartsWith("Recording has been stopped, no frames have been captured for five seconds or more."));
+            Assert.True(_capture.IsReady());
+        }
+
+        [Fact]
         public void WhileRecording_RecordAndCompressorScanAreRefused()
         {
             Open();
@@ -287,6 +311,56 @@ namespace Tests
                 Assert.Equal(Mjpeg, key.GetValue("compressor"));
             }
             Assert.Equal(new[] { "Settings" }, _dialogs);
+        }
+
+        [Fact]
+        public void ShowSettings_UnverifiedCompressors_AFailedOneKeepsThePreviewAndTheListShowsWhatIsActive()
+        {
+            Open();
+            _capture.StartPreview();
+            bool readyAfterBroken = false;
+            object shownAfterBroken = null, shownAfterMjpeg = null;
+
+            InSettings(f =>
+            {
+                Find<CheckBox>(f, c => c.Text == "Hide non verified Compressors").Checked = false;
+                ComboBox compressors = Find<ComboBox>(f, c => c.Items.Contains(Broken));
+                compressors.SelectedItem = Broken;
+                readyAfterBroken = _capture.IsReady();
+                shownAfterBroken = compressors.SelectedItem;
+                compressors.SelectedItem = Mjpeg;
+                shownAfterMjpeg = compressors.SelectedItem;
+                Find<Button>(f, b => b.Text == "OK").PerformClick();
+            });
+
+            Assert.Contains(_dialogs, d => d.StartsWith("The selected compression filter failed to load, and your previous compressor is still active."));
+            Assert.True(readyAfterBroken);
+            Assert.Equal("None", shownAfterBroken);
+            Assert.Equal(Mjpeg, shownAfterMjpeg);
+            Assert.Equal(Mjpeg, _capture.CompressorName);
+            Assert.True(_capture.IsReady());
+        }
+
+        [Fact]
+        public void ShowSettings_WithNoDeviceYet_SelectsAndAppliesTheFirstListedSource()
+        {
+            WriteList(Camera, Mjpeg, "None");
+            Environment.SetEnvironmentVariable("DSHOW_STANDIN_CAMERAS", "none");
+            Open();
+            Environment.SetEnvironmentVariable("DSHOW_STANDIN_CAMERAS", null);
+            object shown = null;
+            string applied = null;
+
+            InSettings(f =>
+            {
+                shown = Find<ComboBox>(f, c => c.Items.Contains(Camera)).SelectedItem;
+                applied = _capture.DeviceName;
+                Find<Button>(f, b => b.Text == "OK").PerformClick();
+            });
+
+            Assert.Equal(Camera, shown);
+            Assert.Equal(Camera, applied);
+            Assert.True(_capture.IsReady());
         }
 
         [Fact]

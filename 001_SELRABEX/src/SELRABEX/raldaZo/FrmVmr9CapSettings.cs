@@ -257,6 +257,7 @@ public class FrmVmr9CapSettings : Form
 		}
 		else
 		{
+			_updateDetails(ref _sDevice, ref _sCompressor);
 			_cBoxCompressors.Items.Clear();
 			_cBoxCompressors.Items.AddRange(_allCompressors.ToArray());
 		}
@@ -281,8 +282,9 @@ public class FrmVmr9CapSettings : Form
 		}
 		else if (_cboxSources.Items.Count > 0)
 		{
-			// Without a saved device the first listed source's text is applied straight away so
-			// the owner sets one up.
+			// Without a saved device the first listed source is selected and applied straight away
+			// so the owner sets one up.
+			_cboxSources.SelectedIndex = 0;
 			_changeSource(_cboxSources.Text);
 		}
 		if (_sCompressor != "")

@@ -304,9 +304,9 @@ namespace SELRABEX.raldaZo
         {
             get
             {
-                // Average of captured frames over the graph's current position in seconds.
-                // Example: 750 frames at 30 s gives 25.
-                if (_captureGraphBuilder != null && _recording) return Convert.ToInt64((double)this.CapturedVideoFrames / this.Position.TotalSeconds);
+                // Average of captured frames over the graph's current position in seconds, 0 while
+                // the position is still zero. Example: 750 frames at 30 s gives 25.
+                if (_captureGraphBuilder != null && _recording && this.Position.TotalSeconds > 0) return Convert.ToInt64((double)this.CapturedVideoFrames / this.Position.TotalSeconds);
                 return 0;
             }
         }
@@ -510,6 +510,14 @@ namespace SELRABEX.raldaZo
             }
             _mux = null;
 
+            if (_bridge != null) Marshal.ReleaseComObject(_bridge);
+            if (_smartTee != null) Marshal.ReleaseComObject(_smartTee);
+            if (_mjpegDecom != null) Marshal.ReleaseComObject(_mjpegDecom);
+            if (_colourConv != null) Marshal.ReleaseComObject(_colourConv);
+            if (_iOverlay != null) Marshal.ReleaseComObject(_iOverlay);
+            _bridge = null; _smartTee = null; _mjpegDecom = null; _colourConv = null; _iOverlay = null;
+            _tmrWatcher.Dispose();
+
             _deviceName = "";
             _compressorName = "";
 
@@ -620,6 +628,7 @@ namespace SELRABEX.raldaZo
                 }
                 sink = null;
                 DestroyGraph();
+                Load();
             }
             return bRetVal;
         }
@@ -1064,6 +1073,7 @@ namespace SELRABEX.raldaZo
             }
             string oldSource = _deviceName;
 
+            if (_theDevice != null) Marshal.ReleaseComObject(_theDevice);
             _theDevice = CreateFilter(FilterCategory.VideoInputDevice, deviceName);
 
             if (_deviceName != deviceName)
@@ -1231,6 +1241,7 @@ namespace SELRABEX.raldaZo
             catch (DeviceNotReadyException _DNRex)
             {
                 MessageBox.Show(_DNRex.Message);
+                return false;
             }
             catch (Exception ex)
             {
@@ -1341,9 +1352,8 @@ namespace SELRABEX.raldaZo
                 hr = OleCreatePropertyFrame(_pOwnerHandle, 0, 0, filterInfo.achName, 1, ref oDevice, caGUID.cElems, caGUID.pElems, 0, 0, IntPtr.Zero);
                 DsError.ThrowExceptionForHR(hr);
 
-                // Release COM objects
+                // Release COM objects; pProp is the filter's own wrapper, which the class keeps using.
                 Marshal.FreeCoTaskMem(caGUID.pElems);
-                Marshal.ReleaseComObject(pProp);
                 // QueryFilterInfo adds a reference to the graph, which is released here.
                 if (filterInfo.pGraph != null) Marshal.ReleaseComObject(filterInfo.pGraph);
             }
@@ -1582,6 +1592,9 @@ namespace SELRABEX.raldaZo
                     // Attempt to set up the first available device
                     ChangeDevice(availableDevices[0].ToString());
                     LogUpdate?.Invoke($"info: First capture device loaded: {availableDevices[0]}");
+                    // ChangeDevice has already built and run the preview for a changed device, so
+                    // a second build here would add that running device again.
+                    if (_previewing) return;
                 }
                 else
                 {
@@ -2248,10 +2261,11 @@ namespace SELRABEX.raldaZo
             try
             {
                 al.Clear();
-                FileStream fs = new FileStream(_settingsSavePath + @"\" + _deviceName + ".xml", FileMode.Open);
-                XmlSerializer xs = new XmlSerializer(typeof(string[]));
-                al.InsertRange(0, (string[])xs.Deserialize(fs));
-                fs.Close();
+                using (FileStream fs = new FileStream(_settingsSavePath + @"\" + _deviceName + ".xml", FileMode.Open))
+                {
+                    XmlSerializer xs = new XmlSerializer(typeof(string[]));
+                    al.InsertRange(0, (string[])xs.Deserialize(fs));
+                }
                 if (al.Count < 1)
                 {
                     return false;
@@ -2918,9 +2932,8 @@ namespace SELRABEX.raldaZo
                     bmp.RotateFlip(RotateFlipType.Rotate180FlipX);
 
                     // The handler receives a clone and owns it. The local bitmap is disposed
-                    // straight after. With no subscriber, this call throws and the catch ignores
-                    // it.
-                    CaptureComplete(
+                    // straight after. With no subscriber, no clone is made.
+                    CaptureComplete?.Invoke(
                         (Bitmap)bmp.Clone(),
                         this.CapturedVideoFrames,
                         this.CurrentFrame);
@@ -3076,10 +3089,12 @@ namespace SELRABEX.raldaZo
                             + "This is especially the case with high bandwidth capture formats such as DV Video.\nTry changing the compressor and in the case of high bandwith video try no compressor.");
                         _bQualityDisplayed = false;
                     }
+                }
 
-
-                    // These baselines are taken only in the 50th-tick window, so the next
-                    // comparison covers the following 5 seconds.
+                // These baselines are taken in every 50th-tick window, the first one included, so
+                // the next comparison covers the following 5 seconds.
+                if (_monitorCount == 50)
+                {
                     _lastFramesCaptured = CapturedVideoFrames;
                     _lastTempFileSize = fi.Length;
                 }
