@@ -65,7 +65,13 @@ namespace DirectShowLib
 
 		internal bool Implements(Guid iid)
 		{
-			return GetType().GetInterfaces().Any(i => i.GUID == iid);
+			return Implements(this, iid);
+		}
+
+		/// <summary>Whether the stand-in object (a filter or a pin) offers the interface.</summary>
+		internal static bool Implements(object o, Guid iid)
+		{
+			return o.GetType().GetInterfaces().Any(i => i.GUID == iid);
 		}
 
 		/// <summary>Whether the input pin takes this type.</summary>
@@ -661,7 +667,7 @@ namespace DirectShowLib
 				ppint = crossbar;
 				return HResult.S_OK;
 			}
-			Func<object, bool> has = o => o.GetType().GetInterfaces().Any(i => i.GUID == riid);
+			Func<StandInPin, bool> has = p => StandInFilter.Implements(p, riid);
 			IEnumerable<StandInPin> first = start.Pins.Where(p => upOnly ? p.Direction == PinDirection.Input : !downOnly || p.Direction == PinDirection.Output);
 			IPin categoryPin;
 			if (category != Guid.Empty && !upOnly && !downOnly)

@@ -161,6 +161,16 @@ typedef int (*DisposeImageFn)(void *);
 
 #define ImageLockModeWrite 2
 
+/* libgdiplus, opened on first use; NULL if it cannot be loaded. */
+static void *Gdiplus(void)
+{
+	static void *gdiplus;
+
+	if (gdiplus == NULL)
+		gdiplus = dlopen("libgdiplus.so.0", RTLD_LAZY | RTLD_GLOBAL);
+	return gdiplus;
+}
+
 /*
  * Makes a bitmap of the header's size; with CBM_INIT it holds the DIB bits laid out as lpbmi
  * describes them (24 or 32 bits, uncompressed, bottom-up unless the height is negative).
@@ -168,7 +178,7 @@ typedef int (*DisposeImageFn)(void *);
 void *CreateDIBitmap(void *hdc, const BitmapInfoHeader *lpbmih, uint32_t fdwInit, const uint8_t *lpbInit,
 	const BitmapInfoHeader *lpbmi, uint32_t fuUsage)
 {
-	static void *gdiplus;
+	void *gdiplus;
 	CreateFromScan0Fn createFromScan0;
 	LockBitsFn lockBits;
 	UnlockBitsFn unlockBits;
@@ -188,8 +198,7 @@ void *CreateDIBitmap(void *hdc, const BitmapInfoHeader *lpbmih, uint32_t fdwInit
 		return NULL;
 	format = bpp == 24 ? PixelFormat24bppRGB : PixelFormat32bppRGB;
 
-	if (gdiplus == NULL)
-		gdiplus = dlopen("libgdiplus.so.0", RTLD_LAZY | RTLD_GLOBAL);
+	gdiplus = Gdiplus();
 	if (gdiplus == NULL)
 		return NULL;
 	createFromScan0 = (CreateFromScan0Fn)dlsym(gdiplus, "GdipCreateBitmapFromScan0");
@@ -229,11 +238,7 @@ void *CreateDIBitmap(void *hdc, const BitmapInfoHeader *lpbmih, uint32_t fdwInit
 /* Deletes a bitmap (the only GDI object handed out here): under Mono an HBITMAP is a libgdiplus image. */
 int32_t DeleteObject(void *obj)
 {
-	static void *gdiplus;
-	DisposeImageFn disposeImage;
-
-	if (gdiplus == NULL)
-		gdiplus = dlopen("libgdiplus.so.0", RTLD_LAZY | RTLD_GLOBAL);
-	disposeImage = gdiplus == NULL ? NULL : (DisposeImageFn)dlsym(gdiplus, "GdipDisposeImage");
+	void *gdiplus = Gdiplus();
+	DisposeImageFn disposeImage = gdiplus == NULL ? NULL : (DisposeImageFn)dlsym(gdiplus, "GdipDisposeImage");
 	return obj != NULL && disposeImage != NULL && disposeImage(obj) == 0;
 }
