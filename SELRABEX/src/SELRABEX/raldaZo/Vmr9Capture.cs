@@ -115,12 +115,12 @@ namespace SELRABEX.raldaZo
         {
             get
             {
-                AnalogVideoStandard _retVal = AnalogVideoStandard.None;
+                AnalogVideoStandard formats = AnalogVideoStandard.None;
                 if (_isAnalogSource && _theDevice != null)
                 {
-                    ((IAMAnalogVideoDecoder)_theDevice).get_AvailableTVFormats(out _retVal);
+                    ((IAMAnalogVideoDecoder)_theDevice).get_AvailableTVFormats(out formats);
                 }
-                return _retVal;
+                return formats;
             }
         }
 
@@ -132,9 +132,9 @@ namespace SELRABEX.raldaZo
             }
             get
             {
-                AnalogVideoStandard _retVal = AnalogVideoStandard.None;
-                if (_isAnalogSource && _theDevice != null) ((IAMAnalogVideoDecoder)_theDevice).get_TVFormat(out _retVal);
-                return _retVal;
+                AnalogVideoStandard format = AnalogVideoStandard.None;
+                if (_isAnalogSource && _theDevice != null) ((IAMAnalogVideoDecoder)_theDevice).get_TVFormat(out format);
+                return format;
 
             }
         }
@@ -642,7 +642,7 @@ namespace SELRABEX.raldaZo
             IPin fp = GetPin(nth, filter, direction);
             IEnumMediaTypes emt = null;
             AMMediaType[] amt = new AMMediaType[1];
-            int hr;
+            int fetched;
             bool gotcha = false;
             if (fp == null)
                 return false;
@@ -650,7 +650,7 @@ namespace SELRABEX.raldaZo
             if (fp.EnumMediaTypes(out emt) < 0)
                 return false;
 
-            while (!gotcha && emt.Next(1, amt, out hr) == 0)
+            while (!gotcha && emt.Next(1, amt, out fetched) == 0)
             {
                 gotcha = true;
                 if (amt[0] != null)
@@ -956,7 +956,7 @@ namespace SELRABEX.raldaZo
             FrmVmr9CapSettings frmSettings = null;
             // True when no device filter was loaded before the dialog. Only then is a preview
             // forced afterwards.
-            bool _oldPreviewMode = (_theDevice == null);
+            bool hadNoDevice = (_theDevice == null);
 
             frmSettings = new FrmVmr9CapSettings(CaptureDevices(),
                 VideoCompressors(),
@@ -974,7 +974,7 @@ namespace SELRABEX.raldaZo
 
             //On opening settings, if the device is null, a null graph exists.
             //We need to force preview to initialise and occur if devices exist.
-            if (_oldPreviewMode && CaptureDevices().Count > 0)
+            if (hadNoDevice && CaptureDevices().Count > 0)
             {
                 try
                 {
