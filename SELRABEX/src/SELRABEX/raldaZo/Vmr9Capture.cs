@@ -306,7 +306,7 @@ namespace SELRABEX.raldaZo
             {
                 // Average of captured frames over the graph's current position in seconds, 0 while
                 // the position is still zero. Example: 750 frames at 30 s gives 25.
-                if (_captureGraphBuilder != null && _recording && this.Position.TotalSeconds > 0) return Convert.ToInt64((double)this.CapturedVideoFrames / this.Position.TotalSeconds);
+                if (_captureGraphBuilder != null && _recording && this.Position.TotalSeconds > 0) return Convert.ToInt64(this.CapturedVideoFrames / this.Position.TotalSeconds);
                 return 0;
             }
         }
@@ -317,7 +317,7 @@ namespace SELRABEX.raldaZo
             {
                 // Captured plus dropped gives the total number of frames the device has delivered
                 // since recording began.
-                if (_captureGraphBuilder != null && _recording) return Convert.ToInt64(this.CapturedVideoFrames + this.DroppedVideoFrames);
+                if (_captureGraphBuilder != null && _recording) return this.CapturedVideoFrames + this.DroppedVideoFrames;
                 return 0;
             }
         }
@@ -1348,7 +1348,7 @@ namespace SELRABEX.raldaZo
                 DsError.ThrowExceptionForHR(hr);
 
                 // Create and display the OlePropertyFrame
-                Object oDevice = (object)dev;
+                Object oDevice = dev;
                 hr = OleCreatePropertyFrame(_pOwnerHandle, 0, 0, filterInfo.achName, 1, ref oDevice, caGUID.cElems, caGUID.pElems, 0, 0, IntPtr.Zero);
                 DsError.ThrowExceptionForHR(hr);
 
@@ -1397,7 +1397,7 @@ namespace SELRABEX.raldaZo
                 DsError.ThrowExceptionForHR(hr);
 
                 // Create and display the OlePropertyFrame
-                Object oPin = (object)pin;
+                Object oPin = pin;
                 hr = OleCreatePropertyFrame(_pOwnerHandle, 0, 0, pInfo.name, 1, ref oPin, caGUID.cElems, caGUID.pElems, 0, 0, IntPtr.Zero);
                 DsError.ThrowExceptionForHR(hr);
 
