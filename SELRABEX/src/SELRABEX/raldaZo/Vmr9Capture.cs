@@ -2177,8 +2177,7 @@ namespace SELRABEX.raldaZo
             // passed to the overlay is the colour's own A value.
             if (textColor != null) if (_iOverlay != null) _iOverlay.put_TextColor(id, VideoOverlayHelper.MakeCOLORREF(((Color)textColor).R, ((Color)textColor).G, ((Color)textColor).B), ((Color)textColor).A);
             if (_iOverlay != null) _iOverlay.put_ShowText(id, true);
-            int font_style = (int)style;
-            if (_iOverlay != null) _iOverlay.put_TextFont(id, font, fontSize, font_style);
+            if (_iOverlay != null) _iOverlay.put_TextFont(id, font, fontSize, (int)style);
             if (_iOverlay != null) _iOverlay.put_TextAlignment(id, (int)align);
         }
 
