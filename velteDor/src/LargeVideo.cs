@@ -108,7 +108,7 @@ namespace velteDor
         /// <summary>
         /// -1 until a tab is first deselected. It is used to return from the detach page.
         /// </summary>
-        private int _bLastActiveTab = -1;
+        private int _lastActiveTab = -1;
         private bool _bTabLock ;    // lock to prevent tab selection causing event
         /// <summary>
         /// Last trackbar value in milliseconds, used for the jump test in ctbVid_ValueChanged.
@@ -591,7 +591,7 @@ namespace velteDor
                     if (DetachVideo != null)
                     {
                         // load the last tab
-                        int nLastTab = _bLastActiveTab;
+                        int nLastTab = _lastActiveTab;
                         // The lock makes the restoring selection change skip this handler, so no
                         // tab logic runs twice.
                         _bTabLock = true;
@@ -2772,7 +2772,7 @@ namespace velteDor
         private void tabVidContext_Deselected(object sender, TabControlEventArgs e)
         {
             // save the last selected tab
-            _bLastActiveTab = e.TabPageIndex;
+            _lastActiveTab = e.TabPageIndex;
         }
         /// <summary>
         /// Selected tab text is drawn 2 px higher and other tabs 1 px lower.
