@@ -721,10 +721,10 @@ namespace velteDor
 		{
 			if ( cbRecord.Text == "Record" )
 			{
-                string box = IsRausch ? @"\\capture.mp4" : @"\\temp.avi";
+                string tempFile = IsRausch ? @"\\capture.mp4" : @"\\temp.avi";
                 // Any leftover file from an earlier take is removed first, because Record writes
                 // to the same path. A missing or locked file is ignored.
-                try { File.Delete(_sTempPath + box); }
+                try { File.Delete(_sTempPath + tempFile); }
 				catch {}
 				
 				try
@@ -746,7 +746,7 @@ namespace velteDor
 					// Stays disabled until capture_MediaRecording's one-second timer re-enables
 					// it, so Stop cannot be pressed in the first second.
 					cbRecord.Enabled = false;
-                    _capture.Record(_sTempPath + box);
+                    _capture.Record(_sTempPath + tempFile);
                     _txtDuration.Text = "";
 					cbRecord.Text = "Stop";
 					cbPause.Enabled = true;
@@ -895,8 +895,8 @@ namespace velteDor
 			_gbCurrentRecording.Enabled = false;
 			_txtDuration.Text = "";
 			cbRecord.Enabled = true;
-			string box = IsRausch ? @"\\capture.mp4" : @"\\temp.avi";
-            try { File.Delete(_sTempPath + box); }
+			string tempFile = IsRausch ? @"\\capture.mp4" : @"\\temp.avi";
+            try { File.Delete(_sTempPath + tempFile); }
 			catch {}
 			_lbStatus.Text = "Ready";
 			Active = false;
@@ -917,7 +917,7 @@ namespace velteDor
             {
                 CapCapable(false);
 
-                string box = IsRausch ? @"\\capture.mp4" : @"\\temp.avi";
+                string tempFile = IsRausch ? @"\\capture.mp4" : @"\\temp.avi";
                 try
                 {
                     _saveTimer.Enabled = false;
@@ -925,7 +925,7 @@ namespace velteDor
 
                     // A throw from the subscriber lands in the catch, and the take is reported
                     // lost to the user.
-                    VidChange(_sTempPath + box, false);
+                    VidChange(_sTempPath + tempFile, false);
                     CapCapable(true);
                 }
                 catch
@@ -949,13 +949,13 @@ namespace velteDor
             {
                 CapCapable(false);
 
-                string box = IsRausch ? @"\\capture.mp4" : @"\\temp.avi";
+                string tempFile = IsRausch ? @"\\capture.mp4" : @"\\temp.avi";
                 try
                 {
                     _saveTimer.Enabled = false;
                     cbCaptureSave.BackColor = cbRecord.BackColor;
 
-                    VidChange(_sTempPath + box, true);
+                    VidChange(_sTempPath + tempFile, true);
                     CapCapable(true);
                 }
                 catch
@@ -1170,10 +1170,10 @@ namespace velteDor
                         // copy the temp file to the extracted file
                         if (_bNewCapture)
                         {
-                            string box = IsRausch ? @"\\capture.mp4" : @"\\temp.avi";
+                            string tempFile = IsRausch ? @"\\capture.mp4" : @"\\temp.avi";
                             try
                             {
-                                File.Copy(_sTempPath + box, SaveVidClipDlg.FileName, true);
+                                File.Copy(_sTempPath + tempFile, SaveVidClipDlg.FileName, true);
                             }
                             catch
                             {
