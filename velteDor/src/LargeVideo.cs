@@ -1220,10 +1220,10 @@ namespace velteDor
                         _video.SetPosition((double)_ctbVid.Value / 1000 );
                         // Assigning the frame box raises nudFrame_ValueChanged, so a frame past the
                         // box's Maximum is not assigned.
-                        decimal nIntFRamePos = Convert.ToDecimal(_video.CurrentPublishedFrame );
-                        if (nIntFRamePos < _nudFrame.Maximum)
+                        decimal nFramePos = Convert.ToDecimal(_video.CurrentPublishedFrame );
+                        if (nFramePos < _nudFrame.Maximum)
                         {
-                            _nudFrame.Value = _nudFrame.Value = Convert.ToDecimal(nIntFRamePos );
+                            _nudFrame.Value = _nudFrame.Value = Convert.ToDecimal(nFramePos );
                         }
                     }
                 }
@@ -3027,9 +3027,9 @@ namespace velteDor
                     _video.SeekEx(-2);
 
                 // update the frame displays
-                decimal nIntFramePos = Convert.ToDecimal(_video.CurrentPublishedFrame);
-                if (nIntFramePos <= _nudFrame.Maximum)
-                    _nudFrame.Value = nIntFramePos;
+                decimal nFramePos = Convert.ToDecimal(_video.CurrentPublishedFrame);
+                if (nFramePos <= _nudFrame.Maximum)
+                    _nudFrame.Value = nFramePos;
                 
             }
         }
