@@ -2779,12 +2779,12 @@ namespace velteDor
         /// </summary>
         private void tabControl_DrawItem(object sender, DrawItemEventArgs e)
         {
-            TabPage _tabPage = _tabVidContext.TabPages[e.Index];
-            e.Graphics.FillRectangle(new SolidBrush(_tabPage.BackColor), e.Bounds);
+            TabPage tabPage = _tabVidContext.TabPages[e.Index];
+            e.Graphics.FillRectangle(new SolidBrush(tabPage.BackColor), e.Bounds);
             Rectangle paddedBounds = e.Bounds;
             int yOffset = (e.State == DrawItemState.Selected) ? -2 : 1;
             paddedBounds.Offset(1, yOffset);
-            TextRenderer.DrawText(e.Graphics, _tabPage.Text, this.Font, paddedBounds, Color.DodgerBlue);
+            TextRenderer.DrawText(e.Graphics, tabPage.Text, this.Font, paddedBounds, Color.DodgerBlue);
         }
         /// <summary>
         /// _streamSource is assigned after playback is requested. The Playing handler reads it for
