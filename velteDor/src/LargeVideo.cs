@@ -1223,7 +1223,7 @@ namespace velteDor
                         decimal nFramePos = Convert.ToDecimal(_video.CurrentPublishedFrame );
                         if (nFramePos < _nudFrame.Maximum)
                         {
-                            _nudFrame.Value = _nudFrame.Value = Convert.ToDecimal(nFramePos );
+                            _nudFrame.Value = _nudFrame.Value = nFramePos;
                         }
                     }
                 }
@@ -1523,7 +1523,7 @@ namespace velteDor
                 {
                     // test to see if at end of playback.  The filter stops and resets at the end and so
                     // this needs to be a little crafty
-                    if ((decimal)_video.CurrentPublishedFrame > _nudFrame.Maximum && MaxFrames != 0)
+                    if (_video.CurrentPublishedFrame > _nudFrame.Maximum && MaxFrames != 0)
                     {
                         // emulate stop being clicked
                         cbVideoStop.PerformClick();
