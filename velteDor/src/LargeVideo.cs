@@ -108,7 +108,7 @@ namespace velteDor
         /// <summary>
         /// -1 until a tab is first deselected. It is used to return from the detach page.
         /// </summary>
-        private int _bLastActiveTab = -1;
+        private int _lastActiveTab = -1;
         private bool _bTabLock ;    // lock to prevent tab selection causing event
         /// <summary>
         /// Last trackbar value in milliseconds, used for the jump test in ctbVid_ValueChanged.
@@ -591,7 +591,7 @@ namespace velteDor
                     if (DetachVideo != null)
                     {
                         // load the last tab
-                        int nLastTab = _bLastActiveTab;
+                        int nLastTab = _lastActiveTab;
                         // The lock makes the restoring selection change skip this handler, so no
                         // tab logic runs twice.
                         _bTabLock = true;
@@ -721,10 +721,10 @@ namespace velteDor
 		{
 			if ( cbRecord.Text == "Record" )
 			{
-                string box = IsRausch ? @"\\capture.mp4" : @"\\temp.avi";
+                string tempFile = IsRausch ? @"\\capture.mp4" : @"\\temp.avi";
                 // Any leftover file from an earlier take is removed first, because Record writes
                 // to the same path. A missing or locked file is ignored.
-                try { File.Delete(_sTempPath + box); }
+                try { File.Delete(_sTempPath + tempFile); }
 				catch {}
 				
 				try
@@ -746,7 +746,7 @@ namespace velteDor
 					// Stays disabled until capture_MediaRecording's one-second timer re-enables
 					// it, so Stop cannot be pressed in the first second.
 					cbRecord.Enabled = false;
-                    _capture.Record(_sTempPath + box);
+                    _capture.Record(_sTempPath + tempFile);
                     _txtDuration.Text = "";
 					cbRecord.Text = "Stop";
 					cbPause.Enabled = true;
@@ -895,8 +895,8 @@ namespace velteDor
 			_gbCurrentRecording.Enabled = false;
 			_txtDuration.Text = "";
 			cbRecord.Enabled = true;
-			string box = IsRausch ? @"\\capture.mp4" : @"\\temp.avi";
-            try { File.Delete(_sTempPath + box); }
+			string tempFile = IsRausch ? @"\\capture.mp4" : @"\\temp.avi";
+            try { File.Delete(_sTempPath + tempFile); }
 			catch {}
 			_lbStatus.Text = "Ready";
 			Active = false;
@@ -917,7 +917,7 @@ namespace velteDor
             {
                 CapCapable(false);
 
-                string box = IsRausch ? @"\\capture.mp4" : @"\\temp.avi";
+                string tempFile = IsRausch ? @"\\capture.mp4" : @"\\temp.avi";
                 try
                 {
                     _saveTimer.Enabled = false;
@@ -925,7 +925,7 @@ namespace velteDor
 
                     // A throw from the subscriber lands in the catch, and the take is reported
                     // lost to the user.
-                    VidChange(_sTempPath + box, false);
+                    VidChange(_sTempPath + tempFile, false);
                     CapCapable(true);
                 }
                 catch
@@ -949,13 +949,13 @@ namespace velteDor
             {
                 CapCapable(false);
 
-                string box = IsRausch ? @"\\capture.mp4" : @"\\temp.avi";
+                string tempFile = IsRausch ? @"\\capture.mp4" : @"\\temp.avi";
                 try
                 {
                     _saveTimer.Enabled = false;
                     cbCaptureSave.BackColor = cbRecord.BackColor;
 
-                    VidChange(_sTempPath + box, true);
+                    VidChange(_sTempPath + tempFile, true);
                     CapCapable(true);
                 }
                 catch
@@ -1170,10 +1170,10 @@ namespace velteDor
                         // copy the temp file to the extracted file
                         if (_bNewCapture)
                         {
-                            string box = IsRausch ? @"\\capture.mp4" : @"\\temp.avi";
+                            string tempFile = IsRausch ? @"\\capture.mp4" : @"\\temp.avi";
                             try
                             {
-                                File.Copy(_sTempPath + box, SaveVidClipDlg.FileName, true);
+                                File.Copy(_sTempPath + tempFile, SaveVidClipDlg.FileName, true);
                             }
                             catch
                             {
@@ -1220,10 +1220,10 @@ namespace velteDor
                         _video.SetPosition((double)_ctbVid.Value / 1000 );
                         // Assigning the frame box raises nudFrame_ValueChanged, so a frame past the
                         // box's Maximum is not assigned.
-                        decimal nIntFRamePos = Convert.ToDecimal(_video.CurrentPublishedFrame );
-                        if (nIntFRamePos < _nudFrame.Maximum)
+                        decimal nFramePos = Convert.ToDecimal(_video.CurrentPublishedFrame );
+                        if (nFramePos < _nudFrame.Maximum)
                         {
-                            _nudFrame.Value = _nudFrame.Value = Convert.ToDecimal(nIntFRamePos );
+                            _nudFrame.Value = _nudFrame.Value = nFramePos;
                         }
                     }
                 }
@@ -1523,7 +1523,7 @@ namespace velteDor
                 {
                     // test to see if at end of playback.  The filter stops and resets at the end and so
                     // this needs to be a little crafty
-                    if ((decimal)_video.CurrentPublishedFrame > _nudFrame.Maximum && MaxFrames != 0)
+                    if (_video.CurrentPublishedFrame > _nudFrame.Maximum && MaxFrames != 0)
                     {
                         // emulate stop being clicked
                         cbVideoStop.PerformClick();
@@ -2772,19 +2772,19 @@ namespace velteDor
         private void tabVidContext_Deselected(object sender, TabControlEventArgs e)
         {
             // save the last selected tab
-            _bLastActiveTab = e.TabPageIndex;
+            _lastActiveTab = e.TabPageIndex;
         }
         /// <summary>
         /// Selected tab text is drawn 2 px higher and other tabs 1 px lower.
         /// </summary>
         private void tabControl_DrawItem(object sender, DrawItemEventArgs e)
         {
-            TabPage _tabPage = _tabVidContext.TabPages[e.Index];
-            e.Graphics.FillRectangle(new SolidBrush(_tabPage.BackColor), e.Bounds);
+            TabPage tabPage = _tabVidContext.TabPages[e.Index];
+            e.Graphics.FillRectangle(new SolidBrush(tabPage.BackColor), e.Bounds);
             Rectangle paddedBounds = e.Bounds;
             int yOffset = (e.State == DrawItemState.Selected) ? -2 : 1;
             paddedBounds.Offset(1, yOffset);
-            TextRenderer.DrawText(e.Graphics, _tabPage.Text, this.Font, paddedBounds, Color.DodgerBlue);
+            TextRenderer.DrawText(e.Graphics, tabPage.Text, this.Font, paddedBounds, Color.DodgerBlue);
         }
         /// <summary>
         /// _streamSource is assigned after playback is requested. The Playing handler reads it for
@@ -3027,9 +3027,9 @@ namespace velteDor
                     _video.SeekEx(-2);
 
                 // update the frame displays
-                decimal nIntFramePos = Convert.ToDecimal(_video.CurrentPublishedFrame);
-                if (nIntFramePos <= _nudFrame.Maximum)
-                    _nudFrame.Value = nIntFramePos;
+                decimal nFramePos = Convert.ToDecimal(_video.CurrentPublishedFrame);
+                if (nFramePos <= _nudFrame.Maximum)
+                    _nudFrame.Value = nFramePos;
                 
             }
         }
