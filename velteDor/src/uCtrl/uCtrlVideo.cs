@@ -160,7 +160,7 @@ namespace velteDor.uCtrl
 
         public string DescribeCapturePreview()
         {
-            if (_capture != null) return _capture.DescribePreviewGraph() as string;
+            if (_capture != null) return _capture.DescribePreviewGraph();
             return "";
         }
 
