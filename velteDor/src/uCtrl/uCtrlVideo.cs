@@ -2728,8 +2728,7 @@ namespace velteDor.uCtrl
             }
             else
             {
-                var player = (VLCPlayer)_stream;
-                player.RecordStreamStop();
+                ((VLCPlayer)_stream).RecordStreamStop();
                 // Block opening another stream or recording again until this recording is saved,
                 // exported or discarded.
                 _butOpenStream.Enabled = false;
