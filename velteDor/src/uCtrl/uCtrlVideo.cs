@@ -1508,7 +1508,7 @@ namespace velteDor.uCtrl
             {
                 if (DetachVideo != null)
                 {
-                    int lastTab = _bLastActiveTab;
+                    int lastTab = _lastActiveTab;
                     bool touch = _tabVidContext.SelectedTab.Name == "_tabTouch";
                     _bTabLock = true;
                     // Only indexes 0..3 are accepted as a return target. If no tab has been left
@@ -2627,7 +2627,7 @@ namespace velteDor.uCtrl
         {
         }
 
-        private int _bLastActiveTab = -1;
+        private int _lastActiveTab = -1;
 
         private void videoHelpToolStripMenuItem_Click(object sender, EventArgs e)
         {
@@ -2649,7 +2649,7 @@ namespace velteDor.uCtrl
         private void tabVidContext_Deselected(object sender, TabControlEventArgs e)
         {
             // Remembered so a click on Enlarge or Touch can switch back to this tab.
-            _bLastActiveTab = e.TabPageIndex;
+            _lastActiveTab = e.TabPageIndex;
         }
 
         private void tabControl_DrawItem(object sender, System.Windows.Forms.DrawItemEventArgs e)
