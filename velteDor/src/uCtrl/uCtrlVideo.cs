@@ -21,7 +21,7 @@ namespace velteDor.uCtrl
         private SELRABEX.raldaZo.IVmr9Player _stream = null;
         private string _sActiveVideo = null;
         private string _sTempPath;
-        private string _lastVideoSafePath;
+        private string _lastVideoSavePath;
         private bool _bNewCapture = false;
         private int _nBlinkCount;
         private bool _bTabLock;
@@ -241,7 +241,7 @@ namespace velteDor.uCtrl
 
             // The default folder for open and export dialogs is the application folder until a
             // file is opened or exported.
-            if (_lastVideoSafePath == null) _lastVideoSafePath = Application.StartupPath;
+            if (_lastVideoSavePath == null) _lastVideoSavePath = Application.StartupPath;
         }
 
         /// <summary>
@@ -1745,8 +1745,8 @@ namespace velteDor.uCtrl
 
         public string VideoSavePath
         {
-            get { return _lastVideoSafePath; }
-            set { _lastVideoSafePath = value; }
+            get { return _lastVideoSavePath; }
+            set { _lastVideoSavePath = value; }
         }
 
         /// <summary>
@@ -1757,13 +1757,13 @@ namespace velteDor.uCtrl
         {
             OpenFileDialog openDialog = new OpenFileDialog();
             openDialog.Title = "Select Video File";
-            openDialog.InitialDirectory = _lastVideoSafePath;
+            openDialog.InitialDirectory = _lastVideoSavePath;
             openDialog.Filter = "Video Files (*.avi;*.mpg;*.mpeg;*.mp4;*.mpg4;*.asf;*.wmv)|*.avi;*.mpg;*.mpeg;*.mp4;*.mpg4;*.asf;*.wmv|All files (*.*)|*.*";
             if (openDialog.ShowDialog() == DialogResult.OK)
             {
                 VidChange.Invoke(openDialog.FileName, createPlaceHolder);
                 // Remember the chosen folder for the next open or export dialog.
-                _lastVideoSafePath = Path.GetDirectoryName(openDialog.FileName);
+                _lastVideoSavePath = Path.GetDirectoryName(openDialog.FileName);
                 VideoPathChanged?.Invoke(openDialog.FileName);
             }
         }
@@ -1992,13 +1992,13 @@ namespace velteDor.uCtrl
                 {
                     exportDialog.DefaultExt = "*.*";
                     exportDialog.Filter = "Video Files (*.avi;*.mpg;*.mpeg;*.mp4;*.mpg4;*.asf;*.wmv)|*.avi;*.mpg;*.mpeg;*.mp4;*.mpg4;*.asf;*.wmv|All files (*.*)|*.*";
-                    exportDialog.InitialDirectory = _lastVideoSafePath;
+                    exportDialog.InitialDirectory = _lastVideoSavePath;
                     exportDialog.FileName = Path.GetFileName(_sActiveVideo);
                     if (exportDialog.ShowDialog(this) == DialogResult.OK)
                     {
                         // Overwrites an existing file at the chosen path.
                         File.Copy(_sActiveVideo, exportDialog.FileName, true);
-                        _lastVideoSafePath = Path.GetDirectoryName(exportDialog.FileName);
+                        _lastVideoSavePath = Path.GetDirectoryName(exportDialog.FileName);
                         VideoPathChanged?.Invoke(exportDialog.FileName);
                     }
                 }
