@@ -2654,18 +2654,18 @@ namespace velteDor.uCtrl
 
         private void tabControl_DrawItem(object sender, System.Windows.Forms.DrawItemEventArgs e)
         {
-            System.Windows.Forms.TabPage _tabPage = _tabVidContext.TabPages[e.Index];
+            System.Windows.Forms.TabPage tabPage = _tabVidContext.TabPages[e.Index];
 
-            e.Graphics.FillRectangle(new SolidBrush(_tabPage.BackColor), e.Bounds);
+            e.Graphics.FillRectangle(new SolidBrush(tabPage.BackColor), e.Bounds);
 
             System.Drawing.Rectangle textBounds = e.Bounds;
 
             // Shift the text differently for the selected tab.
-            int o = e.State == System.Windows.Forms.DrawItemState.Selected ? -2 : 1;
-            textBounds.Offset(1, o);
+            int offsetY = e.State == System.Windows.Forms.DrawItemState.Selected ? -2 : 1;
+            textBounds.Offset(1, offsetY);
 
             // Draw the text.
-            System.Windows.Forms.TextRenderer.DrawText(e.Graphics, _tabPage.Text, this.Font, textBounds, System.Drawing.Color.DodgerBlue);
+            System.Windows.Forms.TextRenderer.DrawText(e.Graphics, tabPage.Text, this.Font, textBounds, System.Drawing.Color.DodgerBlue);
         }
 
         /// <summary>
@@ -2674,14 +2674,14 @@ namespace velteDor.uCtrl
         /// </summary>
         private void butOpenStream_Click(object sender, EventArgs e)
         {
-            var h = new FrmStreamOpen();
-            h.ShowDialog();
-            if (h.DialogResult == DialogResult.OK)
+            var streamDialog = new FrmStreamOpen();
+            streamDialog.ShowDialog();
+            if (streamDialog.DialogResult == DialogResult.OK)
             {
-                ((VLCPlayer)_stream).PlayNetworkStream(h.Source);
-                _streamSource = h.Source;
+                ((VLCPlayer)_stream).PlayNetworkStream(streamDialog.Source);
+                _streamSource = streamDialog.Source;
             }
-            h.Dispose();
+            streamDialog.Dispose();
         }
         private void UpdateStreamHistory()
         {
@@ -2716,9 +2716,9 @@ namespace velteDor.uCtrl
                     CapCapable?.Invoke(true);
                     _lblStreamControl.Text = "Recording";
                 }
-                catch (System.Exception a)
+                catch (System.Exception ex)
                 {
-                    MessageBox.Show(a.Message);
+                    MessageBox.Show(ex.Message);
                     _stream.Stop();
                     _lblStreamControl.Text = "Ready";
                     _lblStatus.Text = "video or transport error";
@@ -2741,10 +2741,10 @@ namespace velteDor.uCtrl
                     _nBlinkCount = 0;
                     CapCapable?.Invoke(true);
                 }
-                catch (System.Exception a)
+                catch (System.Exception ex)
                 {
                     cbStreamDiscard.PerformClick();
-                    MessageBox.Show(a.Message);
+                    MessageBox.Show(ex.Message);
                     Active = false;
                     CapCapable?.Invoke(false);
                 }
@@ -2808,9 +2808,9 @@ namespace velteDor.uCtrl
                         Active = false;
                     }
                 }
-                catch (Exception w)
+                catch (Exception ex)
                 {
-                    MessageBox.Show(w.Message);
+                    MessageBox.Show(ex.Message);
                 }
             }
         }
