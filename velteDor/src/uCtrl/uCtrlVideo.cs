@@ -21,7 +21,7 @@ namespace velteDor.uCtrl
         private SELRABEX.raldaZo.IVmr9Player _stream = null;
         private string _sActiveVideo = null;
         private string _sTempPath;
-        private string _lastVideoSafePath;
+        private string _lastVideoSavePath;
         private bool _bNewCapture = false;
         private int _nBlinkCount;
         private bool _bTabLock;
@@ -160,7 +160,7 @@ namespace velteDor.uCtrl
 
         public string DescribeCapturePreview()
         {
-            if (_capture != null) return _capture.DescribePreviewGraph() as string;
+            if (_capture != null) return _capture.DescribePreviewGraph();
             return "";
         }
 
@@ -241,7 +241,7 @@ namespace velteDor.uCtrl
 
             // The default folder for open and export dialogs is the application folder until a
             // file is opened or exported.
-            if (_lastVideoSafePath == null) _lastVideoSafePath = Application.StartupPath;
+            if (_lastVideoSavePath == null) _lastVideoSavePath = Application.StartupPath;
         }
 
         /// <summary>
@@ -1508,7 +1508,7 @@ namespace velteDor.uCtrl
             {
                 if (DetachVideo != null)
                 {
-                    int lastTab = _bLastActiveTab;
+                    int lastTab = _lastActiveTab;
                     bool touch = _tabVidContext.SelectedTab.Name == "_tabTouch";
                     _bTabLock = true;
                     // Only indexes 0..3 are accepted as a return target. If no tab has been left
@@ -1745,8 +1745,8 @@ namespace velteDor.uCtrl
 
         public string VideoSavePath
         {
-            get { return _lastVideoSafePath; }
-            set { _lastVideoSafePath = value; }
+            get { return _lastVideoSavePath; }
+            set { _lastVideoSavePath = value; }
         }
 
         /// <summary>
@@ -1757,13 +1757,13 @@ namespace velteDor.uCtrl
         {
             OpenFileDialog openDialog = new OpenFileDialog();
             openDialog.Title = "Select Video File";
-            openDialog.InitialDirectory = _lastVideoSafePath;
+            openDialog.InitialDirectory = _lastVideoSavePath;
             openDialog.Filter = "Video Files (*.avi;*.mpg;*.mpeg;*.mp4;*.mpg4;*.asf;*.wmv)|*.avi;*.mpg;*.mpeg;*.mp4;*.mpg4;*.asf;*.wmv|All files (*.*)|*.*";
             if (openDialog.ShowDialog() == DialogResult.OK)
             {
                 VidChange.Invoke(openDialog.FileName, createPlaceHolder);
                 // Remember the chosen folder for the next open or export dialog.
-                _lastVideoSafePath = Path.GetDirectoryName(openDialog.FileName);
+                _lastVideoSavePath = Path.GetDirectoryName(openDialog.FileName);
                 VideoPathChanged?.Invoke(openDialog.FileName);
             }
         }
@@ -1992,13 +1992,13 @@ namespace velteDor.uCtrl
                 {
                     exportDialog.DefaultExt = "*.*";
                     exportDialog.Filter = "Video Files (*.avi;*.mpg;*.mpeg;*.mp4;*.mpg4;*.asf;*.wmv)|*.avi;*.mpg;*.mpeg;*.mp4;*.mpg4;*.asf;*.wmv|All files (*.*)|*.*";
-                    exportDialog.InitialDirectory = _lastVideoSafePath;
+                    exportDialog.InitialDirectory = _lastVideoSavePath;
                     exportDialog.FileName = Path.GetFileName(_sActiveVideo);
                     if (exportDialog.ShowDialog(this) == DialogResult.OK)
                     {
                         // Overwrites an existing file at the chosen path.
                         File.Copy(_sActiveVideo, exportDialog.FileName, true);
-                        _lastVideoSafePath = Path.GetDirectoryName(exportDialog.FileName);
+                        _lastVideoSavePath = Path.GetDirectoryName(exportDialog.FileName);
                         VideoPathChanged?.Invoke(exportDialog.FileName);
                     }
                 }
@@ -2627,7 +2627,7 @@ namespace velteDor.uCtrl
         {
         }
 
-        private int _bLastActiveTab = -1;
+        private int _lastActiveTab = -1;
 
         private void videoHelpToolStripMenuItem_Click(object sender, EventArgs e)
         {
@@ -2649,23 +2649,23 @@ namespace velteDor.uCtrl
         private void tabVidContext_Deselected(object sender, TabControlEventArgs e)
         {
             // Remembered so a click on Enlarge or Touch can switch back to this tab.
-            _bLastActiveTab = e.TabPageIndex;
+            _lastActiveTab = e.TabPageIndex;
         }
 
         private void tabControl_DrawItem(object sender, System.Windows.Forms.DrawItemEventArgs e)
         {
-            System.Windows.Forms.TabPage _tabPage = _tabVidContext.TabPages[e.Index];
+            System.Windows.Forms.TabPage tabPage = _tabVidContext.TabPages[e.Index];
 
-            e.Graphics.FillRectangle(new SolidBrush(_tabPage.BackColor), e.Bounds);
+            e.Graphics.FillRectangle(new SolidBrush(tabPage.BackColor), e.Bounds);
 
             System.Drawing.Rectangle textBounds = e.Bounds;
 
             // Shift the text differently for the selected tab.
-            int o = e.State == System.Windows.Forms.DrawItemState.Selected ? -2 : 1;
-            textBounds.Offset(1, o);
+            int offsetY = e.State == System.Windows.Forms.DrawItemState.Selected ? -2 : 1;
+            textBounds.Offset(1, offsetY);
 
             // Draw the text.
-            System.Windows.Forms.TextRenderer.DrawText(e.Graphics, _tabPage.Text, this.Font, textBounds, System.Drawing.Color.DodgerBlue);
+            System.Windows.Forms.TextRenderer.DrawText(e.Graphics, tabPage.Text, this.Font, textBounds, System.Drawing.Color.DodgerBlue);
         }
 
         /// <summary>
@@ -2674,14 +2674,14 @@ namespace velteDor.uCtrl
         /// </summary>
         private void butOpenStream_Click(object sender, EventArgs e)
         {
-            var h = new FrmStreamOpen();
-            h.ShowDialog();
-            if (h.DialogResult == DialogResult.OK)
+            var streamDialog = new FrmStreamOpen();
+            streamDialog.ShowDialog();
+            if (streamDialog.DialogResult == DialogResult.OK)
             {
-                ((VLCPlayer)_stream).PlayNetworkStream(h.Source);
-                _streamSource = h.Source;
+                ((VLCPlayer)_stream).PlayNetworkStream(streamDialog.Source);
+                _streamSource = streamDialog.Source;
             }
-            h.Dispose();
+            streamDialog.Dispose();
         }
         private void UpdateStreamHistory()
         {
@@ -2716,9 +2716,9 @@ namespace velteDor.uCtrl
                     CapCapable?.Invoke(true);
                     _lblStreamControl.Text = "Recording";
                 }
-                catch (System.Exception a)
+                catch (System.Exception ex)
                 {
-                    MessageBox.Show(a.Message);
+                    MessageBox.Show(ex.Message);
                     _stream.Stop();
                     _lblStreamControl.Text = "Ready";
                     _lblStatus.Text = "video or transport error";
@@ -2728,8 +2728,7 @@ namespace velteDor.uCtrl
             }
             else
             {
-                var player = (VLCPlayer)_stream;
-                player.RecordStreamStop();
+                ((VLCPlayer)_stream).RecordStreamStop();
                 // Block opening another stream or recording again until this recording is saved,
                 // exported or discarded.
                 _butOpenStream.Enabled = false;
@@ -2742,10 +2741,10 @@ namespace velteDor.uCtrl
                     _nBlinkCount = 0;
                     CapCapable?.Invoke(true);
                 }
-                catch (System.Exception a)
+                catch (System.Exception ex)
                 {
                     cbStreamDiscard.PerformClick();
-                    MessageBox.Show(a.Message);
+                    MessageBox.Show(ex.Message);
                     Active = false;
                     CapCapable?.Invoke(false);
                 }
@@ -2809,9 +2808,9 @@ namespace velteDor.uCtrl
                         Active = false;
                     }
                 }
-                catch (Exception w)
+                catch (Exception ex)
                 {
-                    MessageBox.Show(w.Message);
+                    MessageBox.Show(ex.Message);
                 }
             }
         }
