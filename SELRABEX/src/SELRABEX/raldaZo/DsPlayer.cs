@@ -71,8 +71,8 @@ public class DsPlayer : IDisposable
 		{
 			if (_graphBuilder != null)
 			{
-				(_graphBuilder as IMediaPosition).get_CurrentPosition(out var pLength);
-				return TimeSpan.FromSeconds(pLength);
+				(_graphBuilder as IMediaPosition).get_CurrentPosition(out var pPosition);
+				return TimeSpan.FromSeconds(pPosition);
 			}
 			return TimeSpan.Zero;
 		}
@@ -218,32 +218,32 @@ public class DsPlayer : IDisposable
 	private IPin GetPin(int nth, IBaseFilter filter, PinDirection direction)
 	{
 		IEnumPins ppEnum = null;
-		IPin[] array = new IPin[1];
-		int num = 0;
+		IPin[] pins = new IPin[1];
+		int found = 0;
 		int pceltFetched = 0;
 		if (filter.EnumPins(out ppEnum) < 0)
 		{
 			return null;
 		}
-		while (ppEnum.Next(1, array, out pceltFetched) == 0)
+		while (ppEnum.Next(1, pins, out pceltFetched) == 0)
 		{
 			// A null slot is skipped without counting it.
-			if (array[0] == null)
+			if (pins[0] == null)
 			{
 				continue;
 			}
-			if (array[0].QueryDirection(out var pPinDir) > -1 && pPinDir == direction)
+			if (pins[0].QueryDirection(out var pPinDir) > -1 && pPinDir == direction)
 			{
-				num++;
-				if (num == nth)
+				found++;
+				if (found == nth)
 				{
 					Marshal.ReleaseComObject(ppEnum);
-					return array[0];
+					return pins[0];
 				}
 			}
 			// Pins that are not returned are released here so only the matching one stays
 			// referenced.
-			Marshal.ReleaseComObject(array[0]);
+			Marshal.ReleaseComObject(pins[0]);
 		}
 		Marshal.ReleaseComObject(ppEnum);
 		return null;
@@ -285,26 +285,26 @@ public class DsPlayer : IDisposable
 	/// </summary>
 	private void GetFileDetails(string file)
 	{
-		MediaDetClass obj = new MediaDetClass
+		MediaDetClass mediaDet = new MediaDetClass
 		{
 			Filename = file,
 			CurrentStream = 0
 		};
-		if (obj.StreamMediaType.majortype == MediaType.Video)
+		if (mediaDet.StreamMediaType.majortype == MediaType.Video)
 		{
-			_mFrameRate = obj.FrameRate;
+			_mFrameRate = mediaDet.FrameRate;
 			return;
 		}
 		string message = "The media is not supported.\nExpected AVI";
-		_AMMediaType streamMediaType = obj.StreamMediaType;
+		_AMMediaType streamMediaType = mediaDet.StreamMediaType;
 		throw new NotSupportedException(message, streamMediaType.majortype.ToString());
 	}
 
 	public void PlayFile(string sFile)
 	{
 		IPin pin = null;
-		AMMediaType aMMediaType = null;
-		AMMediaType aMMediaType2 = null;
+		AMMediaType mediaType = null;
+		AMMediaType connectedType = null;
 		// Tears down any earlier graph first so a new file never shares filters with the last one.
 		Dispose();
 		try
@@ -327,13 +327,13 @@ public class DsPlayer : IDisposable
 			}
 			// Forcing RGB24 on the grabber makes the graph insert whatever decoder converts to it,
 			// so captured buffers are plain 24-bit pixels.
-			aMMediaType = new AMMediaType
+			mediaType = new AMMediaType
 			{
 				majorType = MediaType.Video,
 				subType = MediaSubType.RGB24,
 				formatType = FormatType.VideoInfo
 			};
-			DsError.ThrowExceptionForHR(_sampGrab.SetMediaType(aMMediaType));
+			DsError.ThrowExceptionForHR(_sampGrab.SetMediaType(mediaType));
 			DsError.ThrowExceptionForHR(_graphBuilder.AddFilter(_sampGrab as IBaseFilter, "Sample Grabber"));
 			pin = GetPin(1, _source, PinDirection.Output);
 			if (pin == null)
@@ -342,16 +342,16 @@ public class DsPlayer : IDisposable
 			}
 			// Render builds the rest of the chain from the source pin onward.
 			DsError.ThrowExceptionForHR(_graphBuilder.Render(pin));
-			aMMediaType2 = new AMMediaType();
-			if (_sampGrab.GetConnectedMediaType(aMMediaType2) < 0)
+			connectedType = new AMMediaType();
+			if (_sampGrab.GetConnectedMediaType(connectedType) < 0)
 			{
 				throw new NotSupportedException("The file could not be rendered.\nMedia type not currently supported.");
 			}
-			if (aMMediaType2.formatType != FormatType.VideoInfo || aMMediaType2.formatPtr == IntPtr.Zero)
+			if (connectedType.formatType != FormatType.VideoInfo || connectedType.formatPtr == IntPtr.Zero)
 			{
 				throw new NotSupportedException("The sample grabber does not recognise the media type");
 			}
-			_videoInfoHeader = (VideoInfoHeader)Marshal.PtrToStructure(aMMediaType2.formatPtr, typeof(VideoInfoHeader));
+			_videoInfoHeader = (VideoInfoHeader)Marshal.PtrToStructure(connectedType.formatPtr, typeof(VideoInfoHeader));
 			DsError.ThrowExceptionForHR(_sampGrab.SetBufferSamples(bufferThem: true));
 			DsError.ThrowExceptionForHR(_sampGrab.SetOneShot(oneShot: false));
 			SetupVideoWindow();
@@ -374,16 +374,16 @@ public class DsPlayer : IDisposable
 				Marshal.ReleaseComObject(pin);
 			}
 			pin = null;
-			if (aMMediaType != null)
+			if (mediaType != null)
 			{
-				DsUtils.FreeAMMediaType(aMMediaType);
+				DsUtils.FreeAMMediaType(mediaType);
 			}
-			aMMediaType = null;
-			if (aMMediaType2 != null)
+			mediaType = null;
+			if (connectedType != null)
 			{
-				DsUtils.FreeAMMediaType(aMMediaType2);
+				DsUtils.FreeAMMediaType(connectedType);
 			}
-			aMMediaType2 = null;
+			connectedType = null;
 		}
 	}
 
@@ -475,54 +475,54 @@ public class DsPlayer : IDisposable
 		}
 		_captureLock = true;
 		int pBufferSize = 0;
-		IntPtr zero = IntPtr.Zero;
-		IntPtr zero2 = IntPtr.Zero;
-		IntPtr zero3 = IntPtr.Zero;
-		AMMediaType aMMediaType = null;
+		IntPtr buffer = IntPtr.Zero;
+		IntPtr hdc = IntPtr.Zero;
+		IntPtr hBitmap = IntPtr.Zero;
+		AMMediaType mediaType = null;
 		try
 		{
 			// First call with a null buffer only returns the size needed; the second call fills
 			// the allocated block.
 			DsError.ThrowExceptionForHR(_sampGrab.GetCurrentBuffer(ref pBufferSize, IntPtr.Zero));
-			zero = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(byte)) * pBufferSize);
-			DsError.ThrowExceptionForHR(_sampGrab.GetCurrentBuffer(ref pBufferSize, zero));
-			byte[] array = new byte[pBufferSize];
-			Marshal.Copy(zero, array, 0, pBufferSize);
-			Marshal.FreeHGlobal(zero);
-			zero = IntPtr.Zero;
-			aMMediaType = new AMMediaType();
-			DsError.ThrowExceptionForHR(_sampGrab.GetConnectedMediaType(aMMediaType));
+			buffer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(byte)) * pBufferSize);
+			DsError.ThrowExceptionForHR(_sampGrab.GetCurrentBuffer(ref pBufferSize, buffer));
+			byte[] frameBytes = new byte[pBufferSize];
+			Marshal.Copy(buffer, frameBytes, 0, pBufferSize);
+			Marshal.FreeHGlobal(buffer);
+			buffer = IntPtr.Zero;
+			mediaType = new AMMediaType();
+			DsError.ThrowExceptionForHR(_sampGrab.GetConnectedMediaType(mediaType));
 			VideoInfoHeader videoInfoHeader = new VideoInfoHeader();
-			if (aMMediaType.formatType == FormatType.VideoInfo && aMMediaType.formatSize >= Marshal.SizeOf(videoInfoHeader) && aMMediaType.formatPtr != IntPtr.Zero)
+			if (mediaType.formatType == FormatType.VideoInfo && mediaType.formatSize >= Marshal.SizeOf(videoInfoHeader) && mediaType.formatPtr != IntPtr.Zero)
 			{
-				videoInfoHeader = (VideoInfoHeader)Marshal.PtrToStructure(aMMediaType.formatPtr, typeof(VideoInfoHeader));
+				videoInfoHeader = (VideoInfoHeader)Marshal.PtrToStructure(mediaType.formatPtr, typeof(VideoInfoHeader));
 			}
 			else
 			{
-				DsUtils.FreeAMMediaType(aMMediaType);
-				aMMediaType = null;
+				DsUtils.FreeAMMediaType(mediaType);
+				mediaType = null;
 				throw new GenericDsException("Invalid media type.");
 			}
 			if (!_fixDiBtoBmp)
 			{
 				Win32.Bitmapinfo pBMI = default(Win32.Bitmapinfo);
 				CopyBmiHeader32(ref pBMI.bmiHeader, videoInfoHeader.BmiHeader);
-				zero2 = Win32.GetDC(0);
+				hdc = Win32.GetDC(0);
 				// 4 is CBM_INIT, so the bitmap is created already holding the pixel bytes; a zero
 				// handle means it failed and the fallback below is used.
-				zero3 = Win32.CreateDIBitmap(zero2, ref pBMI.bmiHeader, 4u, array, ref pBMI, 1u);
-				Win32.ReleaseDC(0, zero2);
-				zero2 = IntPtr.Zero;
+				hBitmap = Win32.CreateDIBitmap(hdc, ref pBMI.bmiHeader, 4u, frameBytes, ref pBMI, 1u);
+				Win32.ReleaseDC(0, hdc);
+				hdc = IntPtr.Zero;
 			}
 			Bitmap bitmap;
-			if (zero3 == IntPtr.Zero)
+			if (hBitmap == IntPtr.Zero)
 			{
 				_fixDiBtoBmp = true;
 				bitmap = new Bitmap(videoInfoHeader.BmiHeader.Width, videoInfoHeader.BmiHeader.Height);
 				BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
 				for (int i = 0; i < videoInfoHeader.BmiHeader.ImageSize; i++)
 				{
-					Marshal.WriteByte(bitmapData.Scan0, i, array[i]);
+					Marshal.WriteByte(bitmapData.Scan0, i, frameBytes[i]);
 				}
 				bitmap.UnlockBits(bitmapData);
 				// DIB rows are stored bottom-up, so the manual copy comes out upside down; this
@@ -531,7 +531,7 @@ public class DsPlayer : IDisposable
 			}
 			else
 			{
-				bitmap = Image.FromHbitmap(zero3);
+				bitmap = Image.FromHbitmap(hBitmap);
 			}
 			// A copy is handed on so the caller's Bitmap stays valid after the source bitmap is
 			// disposed below.
@@ -544,26 +544,26 @@ public class DsPlayer : IDisposable
 		}
 		finally
 		{
-			if (aMMediaType != null)
+			if (mediaType != null)
 			{
-				DsUtils.FreeAMMediaType(aMMediaType);
+				DsUtils.FreeAMMediaType(mediaType);
 			}
-			aMMediaType = null;
-			if (zero != IntPtr.Zero)
+			mediaType = null;
+			if (buffer != IntPtr.Zero)
 			{
-				Marshal.FreeHGlobal(zero);
+				Marshal.FreeHGlobal(buffer);
 			}
-			zero = IntPtr.Zero;
-			if (zero3 != IntPtr.Zero)
+			buffer = IntPtr.Zero;
+			if (hBitmap != IntPtr.Zero)
 			{
-				Win32.DeleteObject(zero3);
-				zero3 = IntPtr.Zero;
+				Win32.DeleteObject(hBitmap);
+				hBitmap = IntPtr.Zero;
 			}
-			if (zero2 != IntPtr.Zero)
+			if (hdc != IntPtr.Zero)
 			{
-				Win32.ReleaseDC(0, zero2);
+				Win32.ReleaseDC(0, hdc);
 			}
-			zero2 = IntPtr.Zero;
+			hdc = IntPtr.Zero;
 			GC.Collect();
 			// Released last so a failed capture never blocks later ones.
 			_captureLock = false;
