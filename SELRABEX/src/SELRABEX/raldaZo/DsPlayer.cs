@@ -295,9 +295,7 @@ public class DsPlayer : IDisposable
 			_mFrameRate = mediaDet.FrameRate;
 			return;
 		}
-		string message = "The media is not supported.\nExpected AVI";
-		_AMMediaType streamMediaType = mediaDet.StreamMediaType;
-		throw new NotSupportedException(message, streamMediaType.majortype.ToString());
+		throw new NotSupportedException("The media is not supported.\nExpected AVI", mediaDet.StreamMediaType.majortype.ToString());
 	}
 
 	public void PlayFile(string sFile)
