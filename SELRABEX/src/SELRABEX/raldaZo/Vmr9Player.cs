@@ -542,7 +542,7 @@ namespace SELRABEX.raldaZo
                 DsError.ThrowExceptionForHR(dev.QueryFilterInfo(out filterInfo));
                 DsCAUUID caGUID;
                 DsError.ThrowExceptionForHR(pProp.GetPages(out caGUID));
-                Object oDevice = (object)dev;
+                Object oDevice = dev;
                 DsError.ThrowExceptionForHR(OleCreatePropertyFrame(_pOwnerHandle, 0, 0, filterInfo.achName, 1, ref oDevice, caGUID.cElems, caGUID.pElems, 0, 0, IntPtr.Zero));
                 Marshal.FreeCoTaskMem(caGUID.pElems);
                 if (filterInfo.pGraph != null) Marshal.ReleaseComObject(filterInfo.pGraph);
