@@ -181,21 +181,21 @@ namespace SELRABEX.raldaZo {
             } catch { ;}
         }
         /// <summary>
-        /// Writes one screen row per '\n'-separated line, starting at the row given in x and the
-        /// column given in y. Lines that would fall past _maxRows are all clamped onto that last
-        /// row, so each one overwrites the one before.
+        /// Writes one screen row per '\n'-separated line, starting at the given row and column.
+        /// Lines that would fall past _maxRows are all clamped onto that last row, so each one
+        /// overwrites the one before.
         /// </summary>
-        private void CommitWriteScreen(int x, int y, string text) {
+        private void CommitWriteScreen(int row, int column, string text) {
             var lines = text.Split('\n');
             int i = 0;
             foreach (var line in lines) {
-                int currentRow = x + i;
+                int currentRow = row + i;
                 if (currentRow > _maxRows)
                     currentRow = _maxRows;
                 // The lock is static, so screen writes are serialized across every instance that
                 // shares the instrument screen.
                 lock (_screenWriteLock)
-                    ViewlineUtils.RauschInstruments.WriteTextXY(currentRow, y, line.Trim());
+                    ViewlineUtils.RauschInstruments.WriteTextXY(currentRow, column, line.Trim());
                 i++;
             }
         }
