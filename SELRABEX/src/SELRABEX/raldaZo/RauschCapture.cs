@@ -316,7 +316,7 @@ namespace SELRABEX.raldaZo {
         public void CaptureFrame()
         {
             IntPtr hbmp = IntPtr.Zero;
-            int res = RTVCR_GetFrame(out hbmp);
+            RTVCR_GetFrame(out hbmp);
             if(hbmp != IntPtr.Zero) {
                 var image = Image.FromHbitmap(hbmp);
                 Win32.DeleteObject(hbmp);
