@@ -11,7 +11,7 @@ namespace velteDor.Properties
     [CompilerGenerated]
     internal sealed class Settings : ApplicationSettingsBase
     {
-        private static Settings defaultInstance = (Settings)(object)SettingsBase.Synchronized((SettingsBase)new Settings());
+        private static Settings defaultInstance = (Settings)SettingsBase.Synchronized(new Settings());
 
         public static Settings Default => defaultInstance;
 
@@ -26,7 +26,7 @@ namespace velteDor.Properties
             }
             set
             {
-                this["preferedSource"] = (object)value;
+                this["preferedSource"] = value;
             }
         }
 
@@ -41,7 +41,7 @@ namespace velteDor.Properties
             }
             set
             {
-                this["streamHistory"] = (object)value;
+                this["streamHistory"] = value;
             }
         }
 
@@ -56,7 +56,7 @@ namespace velteDor.Properties
             }
             set
             {
-                this["UpgradeRequired"] = (object)value;
+                this["UpgradeRequired"] = value;
             }
         }
 

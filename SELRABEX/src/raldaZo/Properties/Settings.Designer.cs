@@ -9,7 +9,7 @@ namespace raldaZo.Properties
     [CompilerGenerated]
     internal sealed class Settings : ApplicationSettingsBase
     {
-        private static Settings defaultInstance = (Settings)(object)SettingsBase.Synchronized((SettingsBase)new Settings());
+        private static Settings defaultInstance = (Settings)SettingsBase.Synchronized(new Settings());
 
         public static Settings Default => defaultInstance;
 
@@ -24,7 +24,7 @@ namespace raldaZo.Properties
             }
             set
             {
-                this["forceRescan"] = (object)value;
+                this["forceRescan"] = value;
             }
         }
     }
