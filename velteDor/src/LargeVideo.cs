@@ -104,7 +104,7 @@ namespace velteDor
         /// </summary>
         private int _nBlinkCount;
         private Timer _recordButtonTimer = new Timer();
-		private string _lastVideoSafePath;
+		private string _lastVideoSavePath;
         /// <summary>
         /// -1 until a tab is first deselected. It is used to return from the detach page.
         /// </summary>
@@ -192,8 +192,8 @@ namespace velteDor
             _mnuItmCapAspectWide.Checked = true;
 
             // set default file paths
-            if ( _lastVideoSafePath == null)
-                _lastVideoSafePath = Application.StartupPath;
+            if ( _lastVideoSavePath == null)
+                _lastVideoSavePath = Application.StartupPath;
         }
         void _video_LogUpdate(string log)
         {
@@ -852,11 +852,11 @@ namespace velteDor
         {
             get
             {
-                return _lastVideoSafePath;
+                return _lastVideoSavePath;
             }
             set
             {
-                _lastVideoSafePath = value;
+                _lastVideoSavePath = value;
             }
         }
         /// <summary>
@@ -868,12 +868,12 @@ namespace velteDor
             OpenFileDialog openFileDialog1 = new OpenFileDialog();
 
             openFileDialog1.Title = "Select Video File" ;
-            openFileDialog1.InitialDirectory = _lastVideoSafePath;
+            openFileDialog1.InitialDirectory = _lastVideoSavePath;
             openFileDialog1.Filter = "Video Files (*.avi;*.mpg;*.mpeg;*.mp4;*.mpg4;*.asf;*.wmv)|*.avi;*.mpg;*.mpeg;*.mp4;*.mpg4;*.asf;*.wmv|All files (*.*)|*.*";
             if(openFileDialog1.ShowDialog() == DialogResult.OK)
             {
                 VidChange(openFileDialog1.FileName, createPlaceHolder);
-                _lastVideoSafePath = Path.GetDirectoryName(openFileDialog1.FileName);
+                _lastVideoSavePath = Path.GetDirectoryName(openFileDialog1.FileName);
                 VideoPathChanged?.Invoke(openFileDialog1.FileName);
             }
         }
@@ -1115,13 +1115,13 @@ namespace velteDor
                     // Verify that the user wants to save the file.
                     SaveVidClipDlg.DefaultExt = "*.*";
                     SaveVidClipDlg.Filter = "Video Files (*.avi;*.mpg;*.mpeg;*.mp4;*.mpg4;*.asf;*.wmv)|*.avi;*.mpg;*.mpeg;*.mp4;*.mpg4;*.asf;*.wmv|All files (*.*)|*.*";
-                    SaveVidClipDlg.InitialDirectory = _lastVideoSafePath;
+                    SaveVidClipDlg.InitialDirectory = _lastVideoSavePath;
                     SaveVidClipDlg.FileName = Path.GetFileName(_sActiveVideo);
                     if (SaveVidClipDlg.ShowDialog(this) == DialogResult.OK)
                     {
                         // copy the temp file to the extracted file
                         File.Copy(_sActiveVideo, SaveVidClipDlg.FileName, true);
-                        _lastVideoSafePath = Path.GetDirectoryName(SaveVidClipDlg.FileName);
+                        _lastVideoSavePath = Path.GetDirectoryName(SaveVidClipDlg.FileName);
                         VideoPathChanged?.Invoke(SaveVidClipDlg.FileName);
 
                     }
